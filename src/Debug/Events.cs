@@ -1,0 +1,7 @@
+namespace Garviza.Debug{
+
+    /// <summary>
+    /// Callback that carries one text message.
+    /// </summary>
+    public delegate void StringDelegate(string str);
+}

@@ -1,0 +1,21 @@
+namespace Garviza.Properties
+{
+    using System.CodeDom.Compiler;
+    using System.Configuration;
+    using System.Diagnostics;
+
+    [GeneratedCode("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "14.0.0.0")]
+    internal sealed class Settings : ApplicationSettingsBase
+    {
+        private static Settings defaultInstance = ((Settings) SettingsBase.Synchronized(new Settings()));
+
+        public static Settings Default
+        {
+            [DebuggerNonUserCode]
+            get
+            {
+                return defaultInstance;
+            }
+        }
+    }
+}
