@@ -2,7 +2,6 @@ namespace Garviza.Communication{
     using System.IO.Ports;
     using System.Collections.Generic;
     using System;
-    using RTools_NTS.Util;
 
     /// <summary>
     /// Holds one GarvizaProtocoll per key: a serial port name, or "ip:port" for TCP. Serial and

@@ -4,7 +4,6 @@ using System.Text;
 using Garviza.Communication;
 using Garviza.Util;
 using System.Security.Cryptography;
-using Garviza.Device.CH;
 
 namespace Garviza.Device
 {

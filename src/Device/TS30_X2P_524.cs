@@ -5,7 +5,6 @@ using Garviza.Communication;
 using Garviza.Util;
 using System.Windows.Forms;
 using System.Security.Cryptography;
-using Garviza.Extensions;
 
 namespace Garviza.Device
 {

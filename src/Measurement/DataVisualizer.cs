@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Garviza.Device;
-using Garviza.Device.Serial;
 using System.Threading;
 
 namespace Garviza.Measurement

@@ -19,6 +19,7 @@ namespace Garviza.Util {
     public enum SecurityLevel {
         Normal=0,
         Professional=1,
-        Admin=2
+        Dealer=2,
+        Admin=3
     }
 }

@@ -7,11 +7,10 @@ using OfficeOpenXml.Style;
 using Garviza.Util;
 using Garviza.Measurement;
 using System.Windows.Forms;
-using Garviza.Localization;
 using System.Drawing;
 
 
-namespace Garviza.Garviza.Measurement.Export
+namespace Garviza.Measurement.Export
 {
     public class ExportExcel  
     {
