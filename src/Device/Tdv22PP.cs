@@ -54,7 +54,7 @@ namespace Garviza.Device
 
             // Pressure-Switch
             retV = bus.F106(address, 0);
-            vars.Add("pSwitchEnableWrite", new FByte(106, this, retV, 1, 3, SecurityLevel.Normal, SecurityLevel.Normal));
+            vars.Add("pSwitchEnableWrite", new FByte(106, this, retV, 0, 3, SecurityLevel.Normal, SecurityLevel.Normal));
 
             retV = bus.F106(address, 1);
             vars.Add("pSwitchGroup", new FByte(106, this, retV, 1, 0, SecurityLevel.Normal, SecurityLevel.Normal));
@@ -63,9 +63,6 @@ namespace Garviza.Device
             vars.Add("pSwitchWeek", new FByte(106, this, retV, 1, 3, SecurityLevel.Normal, SecurityLevel.Normal));
 
             retV = bus.F106(address, 2);
-            vars.Add("pSwitchSN", new FuInt32(106, this, retV, 2, 0, 1, 2, 3, SecurityLevel.Normal, SecurityLevel.Normal));
-
-            retV = bus.F106(address, 3);
             vars.Add("pSwitchSN", new FuInt32(106, this, retV, 2, 0, 1, 2, 3, SecurityLevel.Normal, SecurityLevel.Normal));
 
             retV = bus.F106(address, 4);
