@@ -74,13 +74,12 @@ namespace Garviza.Device
 
         public override void write(String s)
         {
-            double doubleVal;
+            ushort val;
 
-            // The text is parsed as a double and handed to the double overload, not to
-            // write(ushort).
-            if (double.TryParse(s, out doubleVal))
+            // Text that does not parse as 0..65535 is dropped without a write or an error.
+            if (ushort.TryParse(s, out val))
             {
-                this.write(doubleVal);
+                this.write(val);
             }
         }
         
@@ -98,7 +97,7 @@ namespace Garviza.Device
             //Umrechnen
             if (settings.GetUShort("maxValue", 0xFFFF) < d)
             {
-                throw new InvalidValueException((d).ToString() + tr.translate("valueToBigMaximum", "is zu gross. Die grösstmögliche Zahl ist:") + settings.GetDouble("maxValue", Double.MaxValue).ToString());
+                throw new InvalidValueException((d).ToString() + tr.translate("valueToBigMaximum", "is zu gross. Die grösstmögliche Zahl ist:") + settings.GetUShort("maxValue", 0xFFFF).ToString());
             }
             // The value is sent high byte first: 0x1234 gives high 0x12 and low 0x34.
             low = (byte)(d & 255);
