@@ -292,8 +292,11 @@ namespace Garviza.Communication
                         {
                             sock.Disconnect(true);
                             // A fresh socket replaces the disconnected one so that a later open
-                            // can connect again.
+                            // can connect again. It gets the configured timeouts, which send relies
+                            // on (the old socket may report 0 once disconnected).
                             Socket newSock = new Socket(sock.AddressFamily, sock.SocketType, sock.ProtocolType);
+                            newSock.ReceiveTimeout = (int)config["readtimeout"];
+                            newSock.SendTimeout = (int)config["writetimeout"];
                             this.sock = newSock;
                             if (this.SettingsChanged != null)
                             {
