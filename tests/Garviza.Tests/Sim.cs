@@ -4,6 +4,10 @@ using System.Linq;
 using DeviceSimulator;
 using Garviza.Communication;
 using Garviza.Device;
+using Xunit;
+
+// The program's parts are singletons (lines, units, language, measuring threads): one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Garviza.Tests
 {
