@@ -153,25 +153,6 @@ namespace Garviza.Device {
 
             }
 
-            try {
-                this.channels["P2"].Vars.Add("offset", new FZero(this,
-                                                                 66,
-                                                                 2,
-                                                                 3,
-                                                                 true,
-                                                                 SecurityLevel.Normal,
-                                                                 SecurityLevel.Normal
-                                                                )
-                                            );
-                this.channels["P2"].Vars.Add("gain", new F30Double(this,
-                                                                 67,
-                                                                 SecurityLevel.Professional,
-                                                                 SecurityLevel.Professional
-                                                                )
-                                            );
-            } catch (KeyNotFoundException) {
-            }
-
             // The twelve user values occupy the consecutive addresses 0x64 to 0x6F. Each one is
             // readable and writable at Normal level.
             Vars.Add("userValue 1", new F30Double(this, 0x64, SecurityLevel.Normal, SecurityLevel.Normal));

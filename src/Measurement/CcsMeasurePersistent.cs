@@ -456,7 +456,7 @@ namespace Garviza.Measurement
                 // 103 leaves pos at 101, so records start at 104.
                 pos = pos + 3;
                 MemoryStream ms = new MemoryStream(xmlData);
-                xmlDoc.Load(ms);
+                xmlDoc.Load(new StreamReader(ms, Encoding.UTF8));
 
                 XmlNodeList nl = xmlDoc.SelectNodes("/MeasureConfig/ConnectionsDict/DictionaryEntry");
                 Dictionary<string, Transmitter> devices = new Dictionary<string, Transmitter>();
