@@ -27,7 +27,8 @@ namespace Garviza.Tests
                 // A measuring thread logs while the window is open.
                 Thread worker = new Thread(() => LogEntries.Instance.log(LogLevel.error, after));
                 worker.Start();
-                DateTime deadline = DateTime.Now.AddSeconds(30);
+                // The window shows every entry logged so far (all earlier tests' traffic), which Mono draws slowly.
+                DateTime deadline = DateTime.Now.AddSeconds(300);
                 while (worker.IsAlive && DateTime.Now < deadline)
                 {
                     Application.DoEvents();
