@@ -481,7 +481,14 @@ namespace Garviza
             Transmitter t = this.one();
             if (t != null)
             {
-                new DebugForm(new DebugClassFunctions(t.GarvizaCom)).Show(this);
+                DebugForm form = new DebugForm(new DebugClassFunctions(t.GarvizaCom));
+                // The window's calls need the line: it is opened for the window, set up for the
+                // transmitter, and stays open until the window closes.
+                if (this.onLine(t, () => t.GarvizaCom.Com.open(form)))
+                {
+                    form.FormClosed += (s, e) => t.GarvizaCom.Com.close(form);
+                }
+                form.Show(this);
             }
         }
 

@@ -7,7 +7,8 @@ namespace Garviza.Device
 {
     /// <summary>
     /// A short text (a unit name) in some bytes of an F100 block, written with F101. One byte is
-    /// one character (the character code, 0..255; '°' is 0xB0). Unused places hold the fill byte.
+    /// one character (the character code, 0..255; '°' is 0xB0). Unused places hold the fill byte
+    /// or 0.
     /// </summary>
     public class F100String : TVar
     {
@@ -93,7 +94,8 @@ namespace Garviza.Device
         }
 
         /// <summary>
-        /// The characters of the block, without the fill bytes at the end.
+        /// The characters of the block, without the fill bytes at the end; a 0 byte is an unused place
+        /// (an XML file, such as the header of a saved measurement, cannot carry it).
         /// </summary>
         private string fromBlock(byte[] block)
         {
@@ -101,7 +103,7 @@ namespace Garviza.Device
             int length = settings.GetInt("length", 0);
             byte fill = settings.GetByte("fill", 0xFF);
 
-            while (length > 0 && block[offset + length - 1] == fill)
+            while (length > 0 && (block[offset + length - 1] == fill || block[offset + length - 1] == 0))
             {
                 length--;
             }
@@ -110,7 +112,7 @@ namespace Garviza.Device
             {
                 chars[i] = (char)block[offset + i];
             }
-            return new string(chars);
+            return new string(chars).Replace("\0", "");
         }
 
         public override string ToString()

@@ -2,12 +2,13 @@ using System;
 using System.Linq;
 using System.Windows.Forms;
 using Garviza.Debug;
+using Garviza.Util;
 using Xunit;
 
 namespace Garviza.Tests
 {
     /// <summary>
-    /// Issue 7: the generated per-method controls (job 14).
+    /// Issues 7 and 13: the generated per-method controls (job 14), opened from the main window.
     /// </summary>
     public class DebugTests
     {
@@ -42,27 +43,43 @@ namespace Garviza.Tests
             Assert.Equal(expected, f.SweepFunctions.Select(title).OrderBy(n => n, StringComparer.Ordinal));
         }
 
+        /// <summary>
+        /// The Debug menu of the main window opens the functions of the found transmitter's
+        /// protocol object, and a single call goes over the line to the transmitter.
+        /// </summary>
         [Fact]
-        public void ButtonShowsTheResultForTheArgumentsInTheGrid()
+        public void DebugMenuCallsTheFoundTransmitter()
         {
-            DebugFunctionControl minus = new DebugClassFunctions(new Target()).Functions.Single(c => title(c) == "Minus");
-            using (Form form = new Form())
+            using (var sim = new Sim("ts30.txt"))
             {
-                form.Controls.Add(minus);
-                form.Show();
-                Control box = minus.Controls.OfType<GroupBox>().Single();
-                object args = box.Controls.OfType<PropertyGrid>().Single().SelectedObject;
-                args.GetType().GetProperty("a").SetValue(args, 50);
-                args.GetType().GetProperty("b").SetValue(args, 8);
-                box.Controls.OfType<Button>().Single().PerformClick();
-                Control result = box.Controls["result_tb"];
-                DateTime deadline = DateTime.Now.AddSeconds(30);
-                while (result.Text != "42" && DateTime.Now < deadline)
+                Program.init();
+                MainForm form = new MainForm();
+                try
                 {
-                    Application.DoEvents();
+                    form.Show();
+                    form.search("127.0.0.1:" + sim.Port, 1);
+                    string text = Translator.Instance.translate("menuDebugFunctions", "Debug-Funktionen");
+                    form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(m => m.DropDownItems.OfType<ToolStripMenuItem>()).Single(m => m.Text == text).PerformClick();
+                    DebugForm debug = form.OwnedForms.OfType<DebugForm>().Single();
+                    DebugFunctionControl f69 = ((TabControl)debug.Controls[0]).TabPages[0].Controls[0].Controls.OfType<DebugFunctionControl>().Single(c => title(c) == "F69");
+                    Control box = f69.Controls.OfType<GroupBox>().Single();
+                    object args = box.Controls.OfType<PropertyGrid>().Single().SelectedObject;
+                    args.GetType().GetProperty("address").SetValue(args, (byte)1);
+                    box.Controls.OfType<Button>().Single().PerformClick();
+                    Control result = box.Controls["result_tb"], error = box.Controls["error_tb"];
+                    DateTime deadline = DateTime.Now.AddSeconds(30);
+                    while (result.Text == "" && error.Text == "" && DateTime.Now < deadline)
+                    {
+                        Application.DoEvents();
+                    }
+                    Assert.Equal("", error.Text);
+                    Assert.Equal("100001", result.Text);
                 }
-                form.Close();
-                Assert.Equal("42", result.Text);
+                finally
+                {
+                    form.Close();
+                    form.Dispose();
+                }
             }
         }
 

@@ -18,8 +18,8 @@ namespace Garviza.Tests
     public class PersistTests
     {
         /// <summary>
-        /// An auto-saved measurement opens with the same channels, units, times and values, and
-        /// its CSV lines and Excel cells hold those values.
+        /// An auto-saved measurement opens (not by recovery) with the same transmitter, channels,
+        /// units, times and values, and its CSV lines and Excel cells hold those values.
         /// </summary>
         [Fact]
         public void SavesOpensAndExports()
@@ -29,6 +29,8 @@ namespace Garviza.Tests
             {
                 MeasureConfig mc = SavedMeasurement(path);
                 MeasureConfig opened = CcsMeasurePersistent.OpenMeasureConfig(path);
+                Assert.False(opened.Settings.GetBool("recovery", false));
+                Assert.Equal(new[] { "200001 (LEO 1x)" }, opened.MeasureDevices.Select(d => d.Name));
                 Assert.Equal(new[] { "P1", "T" }, opened.Connections.Select(c => c.Name));
                 Assert.Equal(new[] { "bar", "°C" }, opened.Connections.Select(c => c.Unit));
                 for (int i = 0; i < 2; i++)
@@ -106,14 +108,14 @@ namespace Garviza.Tests
         }
 
         /// <summary>
-        /// Measures P1 and T of the stand-in's TS30 with auto-save to the path until the run has
+        /// Measures P1 and T of the stand-in's LEO 1x (its unused unit names hold 0 bytes) with auto-save to the path until the run has
         /// ended and the saver has closed the file.
         /// </summary>
         private static MeasureConfig SavedMeasurement(string path)
         {
-            using (var sim = new Sim("ts30.txt"))
+            using (var sim = new Sim("leo1x.txt"))
             {
-                MeasureConfig mc = Measurements.Run(sim.Find(1), "P1", "T", path);
+                MeasureConfig mc = Measurements.Run(sim.Find(3), "P1", "T", path);
                 try
                 {
                     Measurements.StartAndStop(mc);
