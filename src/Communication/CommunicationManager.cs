@@ -72,17 +72,18 @@ namespace Garviza.Communication{
         public GarvizaProtocoll getKPProtocol(string name){
             if(name=="") return null;
             // A name containing a colon is read as "ip:port", and any further parts are ignored.
-            // If the port text does not parse, TryParse leaves port at 0, not 5000.
+            // If the port text does not parse, port 5000 is used.
             if(name.Contains(":")){
                 string[] parts=name.Split(':');
-                int port=5000;
-                Int32.TryParse(parts[1],out port);
+                int port;
+                if(!Int32.TryParse(parts[1],out port)) port=5000;
                 return getKPProtocol(parts[0],port);
             }
             if(!garvizaProtocolls.ContainsKey(name)){
                 GarvizaProtocoll newkp=createSerialKPProtocoll(name);
                 // The name is not a currently listed serial port. The first cached protocol whose
-                // channel name contains "COM" is returned instead, in dictionary order.
+                // channel name contains "COM" is returned instead, in dictionary order, or null.
+                // Nothing is cached then, so a later call finds the port once it is listed.
                 if(newkp == null){
                     //es gibt keinen anderen com port; vlt. ist die ausgewählte com im netzwerk
                     foreach(GarvizaProtocoll p in garvizaProtocolls.Values){
@@ -90,6 +91,7 @@ namespace Garviza.Communication{
                             return p;
                         }
                     }
+                    return null;
                 }
                 garvizaProtocolls.Add(name,newkp);
             }

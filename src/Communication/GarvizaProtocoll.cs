@@ -450,9 +450,16 @@ namespace Garviza.Communication
             // The answer holds a byte count plus 2 bytes per register. In Modbus mode the returned
             // array also starts with the address and function code. Example: 2 registers give 1 +
             // 2 + 2 + 2 = 7 bytes.
-            byte[] ret_buffer = this.secureSendRecieve(sendBuffer, 1 + 2 * number_of_registers);
-						this._modbus_communication = false;
-						return ret_buffer;
+            // The flag is cleared also when the exchange throws, so later device commands keep
+            // their CRC byte order.
+            try
+            {
+                return this.secureSendRecieve(sendBuffer, 1 + 2 * number_of_registers);
+            }
+            finally
+            {
+                this._modbus_communication = false;
+            }
         }
         /// <summary>
         /// schreibt Holding Register
@@ -471,8 +478,14 @@ namespace Garviza.Communication
 						this._modbus_communication = true;
             // The Modbus answer to a single-register write is the echoed address and value, 4
             // bytes.
-            this.secureSendRecieve(sendBuffer, 4);
-						this._modbus_communication = false;
+            try
+            {
+                this.secureSendRecieve(sendBuffer, 4);
+            }
+            finally
+            {
+                this._modbus_communication = false;
+            }
         }
 
         /// <summary>
@@ -503,8 +516,14 @@ namespace Garviza.Communication
                 sendBuffer[7 + i] = data[i];
             }
 						this._modbus_communication = true;
-						this.secureSendRecieve(sendBuffer, 4);
-						this._modbus_communication = false;
+            try
+            {
+                this.secureSendRecieve(sendBuffer, 4);
+            }
+            finally
+            {
+                this._modbus_communication = false;
+            }
         }
 
         /// <summary>

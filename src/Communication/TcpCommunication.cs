@@ -109,8 +109,8 @@ namespace Garviza.Communication
 
         /// <summary>
         /// Sends the single byte 101 and treats an answer whose first byte is also 101 as an echo.
-        /// If the first attempt throws, it tries exactly once more, and an exception there
-        /// propagates.
+        /// If the first attempt throws, it tries exactly once more. No answer within ReceiveTimeout
+        /// there leaves echo off.
         /// </summary>
         private void checkEcho()
         {
@@ -129,17 +129,22 @@ namespace Garviza.Communication
                         {
                             echoOn = true;
                         }
-                        // On a timeout the buffer stays zero-filled, so echo stays off.
                         return;
                     }
                     catch (Exception)
                     {
                         byte[] command = new byte[1] { 101 };
                         byte[] answer;
-                        this.send(command, out answer, 1);
-                        if (answer[0] == 101)
+                        try
                         {
-                            echoOn = true;
+                            this.send(command, out answer, 1);
+                            if (answer[0] == 101)
+                            {
+                                echoOn = true;
+                            }
+                        }
+                        catch (TimeoutException)
+                        {
                         }
                         return;
                     }
@@ -149,7 +154,8 @@ namespace Garviza.Communication
 
         /// <summary>
         /// Returns a buffer of exactly readByteCount bytes. Bytes that never arrive stay 0. A
-        /// SocketException is swallowed and leaves the buffer zero-filled.
+        /// SocketException is swallowed and leaves the buffer zero-filled. A ReceiveTimeout of 0
+        /// waits without limit, as it does for the socket.
         /// </summary>
         public void send(byte[] command, out byte[] rcfBuffer, int readByteCount)
         {
@@ -170,13 +176,13 @@ namespace Garviza.Communication
                     DateTime start = DateTime.Now;
                     // Polls every 10 ms until enough bytes are waiting or ReceiveTimeout
                     // milliseconds have passed.
-                    while (sock.Available < readByteCount && (DateTime.Now - TimeSpan.FromMilliseconds((double)sock.ReceiveTimeout)) < start)
+                    while (sock.Available < readByteCount && (sock.ReceiveTimeout == 0 || (DateTime.Now - TimeSpan.FromMilliseconds((double)sock.ReceiveTimeout)) < start))
                     {
                         Thread.Sleep(10);
                     }
                     // The timeout is thrown even when some bytes already arrived. The caller can
                     // inspect the partly filled buffer, because it was allocated before the send.
-                    if ((DateTime.Now - TimeSpan.FromMilliseconds((double)sock.ReceiveTimeout)) > start)
+                    if (sock.ReceiveTimeout != 0 && (DateTime.Now - TimeSpan.FromMilliseconds((double)sock.ReceiveTimeout)) > start)
                     {
                         throw new TimeoutException("IP-Timeout" + sock.RemoteEndPoint.ToString());
                     }
@@ -203,8 +209,8 @@ namespace Garviza.Communication
         }
 
         /// <summary>
-        /// Reads byte by byte until endSign arrives or ReceiveTimeout passes. A timeout returns
-        /// whatever was read and throws nothing.
+        /// Reads byte by byte until endSign arrives or ReceiveTimeout passes (0 waits without
+        /// limit). A timeout returns whatever was read and throws nothing.
         /// </summary>
         public void send(byte[] command, out byte[] rcfBuffer, byte endSign)
         {
@@ -230,7 +236,7 @@ namespace Garviza.Communication
                         {
                             Thread.Sleep(10);
                         }
-                    } while ((buf[0] != endSign) && (DateTime.Now - TimeSpan.FromMilliseconds((double)sock.ReceiveTimeout) < start));
+                    } while ((buf[0] != endSign) && (sock.ReceiveTimeout == 0 || DateTime.Now - TimeSpan.FromMilliseconds((double)sock.ReceiveTimeout) < start));
                     return;
                 }
                 catch (SocketException)
@@ -297,6 +303,7 @@ namespace Garviza.Communication
                             Socket newSock = new Socket(sock.AddressFamily, sock.SocketType, sock.ProtocolType);
                             newSock.ReceiveTimeout = (int)config["readtimeout"];
                             newSock.SendTimeout = (int)config["writetimeout"];
+                            this.sock.Close();
                             this.sock = newSock;
                             if (this.SettingsChanged != null)
                             {

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Garviza.Communication;
 using Garviza.Device;
@@ -35,6 +37,43 @@ namespace Garviza.Tests
         }
 
         /// <summary>
+        /// A line with the socket's default timeouts (0: no limit) waits for the answer; a device
+        /// that does not answer the echo probe leaves echo off and the line open.
+        /// </summary>
+        [Fact]
+        public void TcpLineWithoutTimeoutAndSilentDevice()
+        {
+            using (Sim sim = new Sim("ts30.txt"))
+            {
+                TcpCommunication com = new TcpCommunication("127.0.0.1", sim.Port);
+                com.open(this);
+                try
+                {
+                    Assert.Equal(100001, new GarvizaProtocoll(com).F69(1));
+                }
+                finally
+                {
+                    com.close(this);
+                }
+            }
+            TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                TcpCommunication com = new TcpCommunication("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port);
+                com.setConfig("readtimeout", 100);
+                com.open(this);
+                Assert.True(com.IsOpen);
+                Assert.False(com.EchoOn);
+                com.close(this);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        /// <summary>
         /// A pty linked as /dev/ttyUSB&lt;n&gt; to the stand-in stands in for an RS-485 adapter; the
         /// test host preloads ptyshim.so so that Mono can set DTR/RTS on it.
         /// </summary>
@@ -44,6 +83,8 @@ namespace Garviza.Tests
             using (Sim sim = new Sim("ts30.txt"))
             {
                 string name = Enumerable.Range(9, 90).Select(n => "/dev/ttyUSB" + n).First(n => !File.Exists(n));
+                // Asked for before it is listed, the port is found once it is.
+                Assert.Null(CommunicationManager.Instance.getKPProtocol(name));
                 Process socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + name + " tcp:127.0.0.1:" + sim.Port) { UseShellExecute = false });
                 try
                 {

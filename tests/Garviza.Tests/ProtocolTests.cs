@@ -39,6 +39,17 @@ namespace Garviza.Tests
             Assert.Equal(new byte[] { 0x1E, 0x30, 0x1E }, line.Sent.Select(f => f[1]));
         }
 
+        /// <summary>
+        /// A Modbus read that times out leaves the device functions their CRC byte order.
+        /// </summary>
+        [Fact]
+        public void ModbusTimeoutLeavesDeviceCrcOrder()
+        {
+            GarvizaProtocoll p = new GarvizaProtocoll(new TestLine(new byte[0], Frame(5, 0x1E, 0x3F, 0x80, 0, 0)));
+            Assert.Throws<TimeoutException>(() => p.F3_MODBUS(5, 0, 1));
+            Assert.Equal(1.0, p.F30(5, 80));
+        }
+
         private static GarvizaProtocoll Protocol(byte[] answer)
         {
             return new GarvizaProtocoll(new TestLine(answer));
