@@ -319,11 +319,12 @@ namespace Garviza.Debug {
         /// <summary>
         /// Fills the argument at index and recurses to the next one. The last parameter adds the
         /// finished array to runs. The count is the product over the parameters: bool and string
-        /// give 3 each, other simple types 4, anything else 1. So (int, bool) gives 12 runs.
+        /// give 3 each, other simple types 4, anything else (arrays too) 1. So (int, bool) gives
+        /// 12 runs.
         /// </summary>
         private void getMinMaxRuns(object[] paraMask, int index, ParameterInfo[] paras, List<object[]> runs) {
             string parameterType = paras[index].ParameterType.FullName;
-            if (this.simpleTypes.Contains(parameterType)) {
+            if (this.simpleTypes.Contains(parameterType) && !paras[index].ParameterType.IsArray) {
                 //make min - max loop
                 if (parameterType == "System.Boolean") {
                     for (int i = 0; i <3; i++) {
@@ -380,8 +381,8 @@ namespace Garviza.Debug {
                             newMask[index] = paras[index].ParameterType.GetField("MaxValue").GetValue(null);
                             break;
                         case 2:
-                            // This is a boxed Int32 zero, whatever the parameter type.
-                            newMask[index] = 0;
+                            // Zero of the parameter type, so that Invoke accepts it.
+                            newMask[index] = Convert.ChangeType(0, paras[index].ParameterType);
                             break;
                         case 3:
                             newMask[index] = null;
@@ -417,7 +418,7 @@ namespace Garviza.Debug {
 
         private void getSweepRuns(object[] paraMask, object[] minValues, object[] maxValues, int index, ParameterInfo[] paras, List<object[]> runs) {
             string parameterType = paras[index].ParameterType.FullName;
-            if (this.simpleTypes.Contains(parameterType)) {
+            if (this.simpleTypes.Contains(parameterType) && !paras[index].ParameterType.IsArray) {
                 //make min - max loop
                 if (parameterType == "System.Boolean") {
                     // Equal bounds (false by default) give one run with that value. Different
@@ -449,7 +450,9 @@ namespace Garviza.Debug {
                         }
                     }
                     return;
-                } else if (parameterType == "System.String") {
+                } else if (parameterType == "System.String" || parameterType == "System.Char") {
+                    // A char is not a number either: like a string it runs its two bounds and
+                    // null.
                     for (int i = 0; i < 3; i++) {
                         object[] newMask = copyMask(paraMask);
                         switch (i) {
@@ -494,7 +497,7 @@ namespace Garviza.Debug {
                     runs.Add(newMask2);
                 }
             } else {
-                // A parameter type outside the simple list is always passed as null.
+                // A parameter type outside the simple list, or an array, is always passed as null.
                 object[] newMask = copyMask(paraMask);
                 newMask[index] = null;
                 if (index < (paras.Length - 1)) {

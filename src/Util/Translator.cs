@@ -135,7 +135,7 @@ namespace Garviza.Util
 
             if (path != "")
             {
-                FileStream fs = new FileStream(path, FileMode.Open);
+                FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
                 StreamReader sr = new StreamReader(fs);
 
                 String line;
@@ -168,7 +168,7 @@ namespace Garviza.Util
         private string readLanguageFileName(String path)
         {   
             // must be only read to display all languages. The translation class should load only the selected language
-            FileStream fs = new FileStream(path, FileMode.Open);
+            FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
             StreamReader sr = new StreamReader(fs);
 
             String line;
@@ -176,9 +176,9 @@ namespace Garviza.Util
             while (line != null)
             {
                 String[] split = line.Split(new char[] { '=' });
-                // Reading stops at the first languageName line. When two files give the same name,
-                // the first file found keeps it.
-                if (split[0] == "languageName")
+                // Reading stops at the first languageName line with an '='. When two files give the
+                // same name, the first file found keeps it.
+                if (split[0] == "languageName" && split.Length > 1)
                 {
                     if (!languages.ContainsKey(split[1]))
                     {

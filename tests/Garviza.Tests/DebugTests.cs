@@ -83,6 +83,52 @@ namespace Garviza.Tests
             }
         }
 
+        /// <summary>
+        /// A method with long, byte[] and char parameters, for the sweep control.
+        /// </summary>
+        public class SweepTarget
+        {
+            public long Pass(long a, byte[] b, char c)
+            {
+                return a;
+            }
+        }
+
+        /// <summary>
+        /// Min/max and sweep runs of that method: every run reaches it (zero as a long, the
+        /// byte[] as null, the char by its bounds).
+        /// </summary>
+        [Fact]
+        public void SweepRunsLongByteArrayAndCharParameters()
+        {
+            DebugFunctionSweepControl sweep = new DebugClassFunctions(new SweepTarget()).SweepFunctions.Single(c => title(c) == "Pass");
+            Form form = new Form();
+            form.Controls.Add(sweep);
+            try
+            {
+                form.Show();
+                Control box = sweep.Controls.OfType<GroupBox>().Single();
+                Button run = box.Controls.OfType<Button>().Single();
+                foreach (string mode in new[] { "minMax_rdio", "sweep_rdio" })
+                {
+                    ((RadioButton)box.Controls[mode]).Checked = true;
+                    run.PerformClick();
+                    DateTime deadline = DateTime.Now.AddSeconds(30);
+                    while (!run.Enabled && DateTime.Now < deadline)
+                    {
+                        Application.DoEvents();
+                    }
+                    Assert.Equal(mode == "minMax_rdio" ? "16" : "3", box.Controls["testCnt_tb"].Text);
+                    Assert.Equal("", box.Controls["error_tb"].Text);
+                }
+            }
+            finally
+            {
+                form.Close();
+                form.Dispose();
+            }
+        }
+
         private static string title(Control c)
         {
             return c.Controls.OfType<GroupBox>().Single().Text;

@@ -58,6 +58,7 @@ namespace Garviza.Tests
 
         /// <summary>
         /// A .lang file is selected by its languageName and by its path; an unknown name gives the defaults.
+        /// The file may only be read: another reader holds it open and lets others only read it.
         /// </summary>
         [Fact]
         public void SelectsLanguageFileByNameAndByPath()
@@ -70,16 +71,19 @@ namespace Garviza.Tests
             string oldDir = tr.LanguageDirectoryPath;
             try
             {
-                tr.LanguageDirectoryPath = dir;
-                tr.SelectedLanguage = "Testsprache";
-                Assert.Equal("Hello test", tr.translate("greeting", "Hallo"));
+                using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    tr.LanguageDirectoryPath = dir;
+                    tr.SelectedLanguage = "Testsprache";
+                    Assert.Equal("Hello test", tr.translate("greeting", "Hallo"));
 
-                tr.SelectedLanguage = "Unbekannt";
-                Assert.Equal("Hallo", tr.translate("greeting", "Hallo"));
+                    tr.SelectedLanguage = "Unbekannt";
+                    Assert.Equal("Hallo", tr.translate("greeting", "Hallo"));
 
-                tr.SelectedLanguage = file;
-                Assert.Equal("Testsprache", tr.SelectedLanguage);
-                Assert.Equal("Hello test", tr.translate("greeting", "Hallo"));
+                    tr.SelectedLanguage = file;
+                    Assert.Equal("Testsprache", tr.SelectedLanguage);
+                    Assert.Equal("Hello test", tr.translate("greeting", "Hallo"));
+                }
             }
             finally
             {
