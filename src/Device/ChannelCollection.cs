@@ -39,9 +39,8 @@ namespace Garviza.Device
         {
             get
             {
-                // Casts without a type check, so a non-AChannel first member throws
-                // InvalidCastException here; empty gives null.
-                if (coll.Count > 0)
+                // Null when the collection is empty or its first member is not an AChannel.
+                if (coll.Count > 0 && coll[0] is AChannel)
                 {
                     return ((AChannel)coll[0]).Source;
                 }

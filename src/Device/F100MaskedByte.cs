@@ -186,8 +186,9 @@ namespace Garviza.Device
             byte tmp;
             byte packArt;
 
-            tmp = (byte)(dev.GarvizaCom.F32(dev.Address, 7) & settings.GetByte("mask", 0x00));
+            tmp = (byte)(dev.GarvizaCom.F100(dev.Address, settings.GetByte("index", 0x00))[settings.GetInt("para", 0x00)] & settings.GetByte("mask", 0x00));
             packArt = settings.GetByte("structure0", 0x00);
+            value = (byte)(tmp >> packArt);
         }
 
         public override byte ToByte()

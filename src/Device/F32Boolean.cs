@@ -170,7 +170,7 @@ namespace Garviza.Device
 
         public override double ToDouble()
         {
-            return (value ? 1 : 0);
+            return ((value ^ settings.GetBool("invert", false)) ? 1 : 0);
         }
 
         public override string ToString()

@@ -58,9 +58,8 @@ namespace Garviza.Device
             vars.Add("samplePerAverage", new F100MaskedByte(this, tmp, 3, 2, 0b01100000, SecurityLevel.Professional, SecurityLevel.Normal));
 
             varGroups.Add("lock");
-            // Reads block 3 again, but the lock flags below are labelled block 15, byte 0, bits 0
-            // and 2-7.
-            tmp = bus.F100(address, 3);
+            // The lock flags are block 15, byte 0, bits 0 and 2-7.
+            tmp = bus.F100(address, 15);
             vars.Add("lockFunctionMin", new F100Boolean(this, tmp, 15, 0, 0, SecurityLevel.Admin, SecurityLevel.Normal));
             vars.Add("lockFunctionReset", new F100Boolean(this, tmp, 15, 0, 2, SecurityLevel.Admin, SecurityLevel.Normal));
             vars.Add("lockFunctionOff", new F100Boolean(this, tmp, 15, 0, 3, SecurityLevel.Admin, SecurityLevel.Normal));
@@ -80,10 +79,8 @@ namespace Garviza.Device
             tmp = bus.F100(address, 12);
             vars.Add("p1Type", new FByte(this, tmp, 12, 0, SecurityLevel.Normal, SecurityLevel.Normal));
             vars.Add("p2Type", new FByte(this, tmp, 12, 1, SecurityLevel.Normal, SecurityLevel.Normal));
-            // Block 13 is read, but buttonMode is labelled block 12, byte 0, the same position as
-            // p1Type.
             tmp = bus.F100(address, 13);
-            vars.Add("buttonMode", new FByte(this, tmp, 12, 0, SecurityLevel.Normal, SecurityLevel.Normal));
+            vars.Add("buttonMode", new FByte(this, tmp, 13, 0, SecurityLevel.Normal, SecurityLevel.Normal));
 
             // F30Double settings read nothing here; each takes only its address.
             vars.Add("tankHeight", new F30Double(this, 0x78, SecurityLevel.Normal, SecurityLevel.Normal));

@@ -55,9 +55,11 @@ namespace Garviza.Device
             
             if (t.Calculations != null)
             {
-                // A new dictionary is made for every member that has calculations, so only the
-                // latest one's entries are kept; within it the first entry for a key wins.
-                calculations = new Dictionary<int, string>();
+                // The members' calculations are merged; the first entry for a key wins.
+                if (calculations == null)
+                {
+                    calculations = new Dictionary<int, string>();
+                }
                 foreach (KeyValuePair<int, string> t2 in t.Calculations)
                 {
                     if (!this.calculations.ContainsKey(t2.Key))

@@ -377,6 +377,7 @@ namespace Garviza.Device {
                 case 0x0A:
                 case 0x0B:
                 case 0x0C:
+                case 0x0D:
                     channels["CH0"].Unit = "bar";
                     break;
                 //Density

@@ -104,7 +104,7 @@ namespace Garviza.Device
             response = bus.F100(address, 4);
 
             vars.Add("pScale", new FuInt16(this, response, 4, 0, 1, SecurityLevel.Admin, SecurityLevel.Normal));
-            vars.Add("batLow", new FByte(this, response, 4, 0, SecurityLevel.Admin, SecurityLevel.Normal));
+            vars.Add("batLow", new FByte(this, response, 4, 2, SecurityLevel.Admin, SecurityLevel.Normal));
 
             //Row5 - C 055h
             response = bus.F100(address, 5);

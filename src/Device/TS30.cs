@@ -529,6 +529,7 @@ namespace Garviza.Device
                 case 10:
                 case 11:
                 case 12:
+                case 13:
                     channels["CH0"].Unit = "bar";
                     break;
                 case 7:

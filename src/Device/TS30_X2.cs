@@ -871,6 +871,7 @@ namespace Garviza.Device {
                 case 0x0A:
                 case 0x0B:
                 case 0x0C:
+                case 0x0D:
                     // These calculation codes give a pressure result in bar. Codes 0x07 and 0x09
                     // give a density in kg/m^3, and every other code gets "-".
                     this.channels["CH0"].Unit = "bar";

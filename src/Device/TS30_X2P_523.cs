@@ -716,8 +716,8 @@ namespace Garviza.Device
 
         public void setCalcChannelUnit()
         {
-            // Codes 1, 8, 10, 11 and 12 give bar, and 7 and 9 give kg/m^3. Every other code,
-            // including 13, gets "-", although isPUnit also counts 13 as a pressure unit.
+            // Codes 1, 8, 10, 11, 12 and 13 give bar, and 7 and 9 give kg/m^3. Every other code
+            // gets "-".
             switch (channels["CH0"].Vars["calculation"].ToByte())
             {
                 case 1 :
@@ -725,6 +725,7 @@ namespace Garviza.Device
                 case 10 :
                 case 11 :
                 case 12 : 
+                case 13 :
                     { channels["CH0"].Unit = "bar"; break; }
                 case 7 : 
                 case 9 : 

@@ -562,7 +562,7 @@ namespace Garviza.Device
         }
         /// <summary>
         /// A channel counts as a pressure unit when it is a PChannel, or a CChannel whose
-        /// calculation code is 1, 8, 10, 11, 12 or 13. A CChannel without a "calculation" var is
+        /// calculation code is 1, 2, 8, 10, 11, 12 or 13. A CChannel without a "calculation" var is
         /// never one.
         /// </summary>
         public override bool isPUnit(Channel c)
@@ -580,6 +580,7 @@ namespace Garviza.Device
                 switch (calculation)
                 {
                     case 1:
+                    case 2:
                     case 8:
                     case 10:
                     case 11:
@@ -592,18 +593,20 @@ namespace Garviza.Device
         }
         
         /// <summary>
-        /// Maps the CH0 calculation code to a display unit. Codes 1, 8, 10, 11 and 12 give bar, 7
-        /// and 9 give kg/m^3, 15 gives °C, and every other code, including 0, gives "-".
+        /// Maps the CH0 calculation code to a display unit. Codes 1, 2, 8, 10, 11, 12 and 13 give
+        /// bar, 7 and 9 give kg/m^3, 15 gives °C, and every other code, including 0, gives "-".
         /// </summary>
         public void setCalcChannelUnit()
         {
             switch (channels["CH0"].Vars["calculation"].ToByte())
             {
                 case 1:  //P1-P2
+                case 2:  //P2-P1
                 case 8:
                 case 10:
                 case 11: //|P1|
                 case 12: //|P1-P2|
+                case 13:
                     channels["CH0"].Unit = "bar";
                     break;    
                 case 7:

@@ -250,7 +250,7 @@ namespace Garviza.Device
         /// <returns></returns>
         public virtual UInt16 ToUInt16()
         {
-            throw new System.InvalidCastException(GetType().Name + " " + this.tr.translate("castToBooleanFailed", "zu UInt16-Cast ist Fehlgeschlagen!"));
+            throw new System.InvalidCastException(GetType().Name + " " + this.tr.translate("castToUInt16Failed", "zu UInt16-Cast ist Fehlgeschlagen!"));
         }
         /// <summary>
         /// Hides object.ToString with new, so a call through an object reference does not reach

@@ -49,6 +49,7 @@ namespace Garviza.Tests
                 coll.Vars["userValue 1"].write(3.5.ToString());
                 Assert.Equal(3.5f, sim.Bus.Find(1).F30[100]);
                 Assert.Equal(3.5f, sim.Bus.Find(2).F30[100]);
+                Assert.Null(((IAChannel)coll.Channels["P1"]).Source);
             }
         }
     }

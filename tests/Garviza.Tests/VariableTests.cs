@@ -3,6 +3,7 @@ using System.Linq;
 using DeviceSimulator;
 using Garviza.Communication;
 using Garviza.Device;
+using Garviza.Util;
 using Xunit;
 
 namespace Garviza.Tests
@@ -95,6 +96,44 @@ namespace Garviza.Tests
         }
 
         /// <summary>
+        /// The Castello's button mode is written to its own block 13, not over the sensor type.
+        /// </summary>
+        [Fact]
+        public void CastelloButtonModeWritesBlock13()
+        {
+            using (Sim sim = new Sim("castello.txt"))
+            {
+                Transmitter t = sim.Find(6);
+                SimTransmitter dev = sim.Bus.Find(6);
+                dev.F100[12] = new byte[] { 4, 0, 0, 0, 0 };
+                this.onLine(t, () => t.Vars["buttonMode"].write("1"));
+                Assert.Equal(new byte[] { 4, 0, 0, 0, 0 }, dev.F100[12]);
+                Assert.Equal(1, dev.F100[13][0]);
+            }
+        }
+
+        /// <summary>
+        /// An inverted bit gives as a number the truth it gives as a boolean; a masked field read
+        /// again shows what the device holds now.
+        /// </summary>
+        [Fact]
+        public void InvertedBitAsNumberAndMaskedFieldReadAgain()
+        {
+            using (Sim sim = new Sim())
+            {
+                sim.Bus.Add("class 11\ngroup 10\nyear 16\nweek 40\nserial 7\naddress 9\nf100 18 0x21 0 0 0 0");
+                Transmitter t = sim.Find(9);
+                TVar enabled = t.Channels["Switch 1"].Vars["switchOutputEnabled"], source = t.Channels["Switch 1"].Vars["switchSourceChannel"];
+                Assert.False(enabled.ToBoolean());
+                Assert.Equal(0.0, enabled.ToDouble());
+                Assert.Equal(1.0, new F32Boolean(t, 0x00, 28, 0, true, SecurityLevel.Normal, SecurityLevel.Normal).ToDouble());
+                sim.Bus.Find(9).F100[18] = new byte[] { 0x22, 0, 0, 0, 0 };
+                this.onLine(t, () => source.read());
+                Assert.Equal(2, source.ToByte());
+            }
+        }
+
+        /// <summary>
         /// No shipped model guards an F106 variable above Normal: write and range only.
         /// </summary>
         [Fact]
@@ -109,11 +148,14 @@ namespace Garviza.Tests
                 {
                     sn.write("305419896");
                     delay.write("9");
+                    t.Vars["pSwitchEnableWrite"].write("2");
                     Assert.Throws<InvalidValueException>(() => sn.write("4294967296"));
                     Assert.Throws<InvalidValueException>(() => delay.write("256"));
                 });
                 Assert.Equal(new byte[] { 0x78, 0x56, 0x34, 0x12 }, dev.F106[2]);
                 Assert.Equal(new byte[] { 1, 9, 3, 0 }, dev.F106[9]);
+                Assert.Equal(new byte[] { 0, 0, 0, 2 }, dev.F106[0]);
+                Assert.Equal(new byte[] { 1, 12, 16, 40 }, dev.F106[1]);
                 Assert.Equal("305419896", sn.ToString());
                 Assert.Equal("9", delay.ToString());
             }
