@@ -34,9 +34,12 @@ namespace Garviza.Measurement
 
         private string fileName;
 
-        public CcsMeasurePersistent(string fileName)
+        /// <summary>
+        /// For a saved file: its measurement is opened and is saved back to the same file.
+        /// </summary>
+        public CcsMeasurePersistent(string fileName) : this(OpenMeasureConfig(fileName))
         {
-            lastSave = new Dictionary<IConnection, int>();
+            this.fileName = fileName;
         }
 
         public CcsMeasurePersistent(MeasureConfig mc)
@@ -119,7 +122,9 @@ namespace Garviza.Measurement
         }
 
         /// <summary>
-        /// Thread zum regelmäßigen Speichern der Mesuredaten
+        /// Thread zum regelmäßigen Speichern der Mesuredaten. Each write holds the lock that
+        /// updateConfig takes to switch files. A file that could not be opened or written is
+        /// logged as an error.
         /// </summary>
         private void saveDataThread()
         {
@@ -127,7 +132,10 @@ namespace Garviza.Measurement
             {
                 DateTime next = DateTime.Now;
 
-                saveHeader();
+                lock (this)
+                {
+                    saveHeader();
+                }
 
                 // Each deadline is the previous one plus SaveInterval (ticks, default 5 s), so
                 // save times don't drift by the time saving takes.
@@ -135,7 +143,10 @@ namespace Garviza.Measurement
                 {
                     //Abwarten bis wieder Zeit zur nächsten Speicherung ist.
                     next = next.AddTicks(mc.Settings.GetLong("SaveInterval", TimeSpan.FromSeconds(5).Ticks));
-                    saveValues();
+                    lock (this)
+                    {
+                        saveValues();
+                    }
                     // Sleeping in 200 ms steps lets EndAutoSave end the wait within about 200 ms.
                     while (DateTime.Now < next && run)
                     {
@@ -144,11 +155,21 @@ namespace Garviza.Measurement
                 }
                 // One last pass writes readings that arrived after the previous save before the
                 // file is closed in finally.
-                saveValues();
+                lock (this)
+                {
+                    saveValues();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogEntries.Instance.log(LogLevel.error, "CcsMeasurePersistent.saveDataThread(" + fileName + "): " + ex.GetType().ToString() + "->" + ex.Message);
             }
             finally
             {
-                closeFile();
+                lock (this)
+                {
+                    closeFile();
+                }
             }
         }
 
@@ -253,25 +274,30 @@ namespace Garviza.Measurement
 
         /// <summary>
         /// A changed SavePath takes effect at once: an open file is finished and the new one is
-        /// created empty.
+        /// created with the header, so the next save writes every reading into it. Holds the lock
+        /// of the save thread's writes.
         /// </summary>
         public void updateConfig()
         {
-            fileName = mc.Settings.GetStr("SavePath", "");
-            if (fs != null)
+            lock (this)
             {
-                //Alten fertig speichern
-                closeFile();
-                //neuen öffnen
-                openFile();
-            }
-            // Rebuilt from the current connection list, which may differ from the one at
-            // construction.
-            lastSave.Clear();
+                fileName = mc.Settings.GetStr("SavePath", "");
+                if (fs != null)
+                {
+                    //Alten fertig speichern
+                    closeFile();
+                    //neuen öffnen
+                    openFile();
+                    saveHeader();
+                }
+                // Rebuilt from the current connection list, which may differ from the one at
+                // construction.
+                lastSave.Clear();
 
-            foreach (IConnection conn in mc.Connections)
-            {
-                lastSave.Add(conn, 0);
+                foreach (IConnection conn in mc.Connections)
+                {
+                    lastSave.Add(conn, 0);
+                }
             }
         }
 
@@ -300,7 +326,11 @@ namespace Garviza.Measurement
             {
                 while (rep < 4)
                 {
-                    tr.Read(b, 0, 1);
+                    // A file without the separator ends the header unread, and so in recovery.
+                    if (tr.Read(b, 0, 1) == 0)
+                    {
+                        throw new EndOfStreamException();
+                    }
                     if (b[0] == Convert.ToChar(65533))
                     {
                         rep++;

@@ -25,9 +25,11 @@ using System;
         public int LockingMeasures {
             get {
                 int l = 0;
-                foreach (MeasureConfig c in regMeasuresConfigs) {
-                    if (c.LockingMeasure) {
-                        l++;
+                lock (regMeasuresConfigs) {
+                    foreach (MeasureConfig c in regMeasuresConfigs) {
+                        if (c.LockingMeasure) {
+                            l++;
+                        }
                     }
                 }
                 return l;
@@ -41,21 +43,31 @@ using System;
         /// <summary>
         /// One thread is created per distinct line name, and each line is opened once. Threads
         /// start only after all lines are open, so an exception while opening leaves no thread
-        /// running.
+        /// running, and the lines opened so far are closed again.
         /// </summary>
         protected override void startMeasure(MeasureConfig mc) {
             List<MeasureThread> ls = new List<MeasureThread>();
             List<String> channels = new List<string>();
-            foreach (IConnection c in mc.Connections) {
-                if (channels.IndexOf(c.Connection.Name) < 0) {
-                    channels.Add(c.Connection.Name);
-                    c.Connection.open(mc);
-                    MeasureThread mt = new MeasureThread(mc, c.Connection);
-                    ls.Add(mt);
+            try {
+                foreach (IConnection c in mc.Connections) {
+                    if (channels.IndexOf(c.Connection.Name) < 0) {
+                        channels.Add(c.Connection.Name);
+                        c.Connection.open(mc);
+                        MeasureThread mt = new MeasureThread(mc, c.Connection);
+                        ls.Add(mt);
+                    }
                 }
+                // Throws if this config is already registered.
+                measureThreads.Add(mc, new List<MeasureThread>());
+            } catch (Exception) {
+                // Each line named so far was opened (or tried) once for this call.
+                foreach (IConnection c in mc.Connections) {
+                    if (channels.Remove(c.Connection.Name)) {
+                        c.Connection.close(mc);
+                    }
+                }
+                throw;
             }
-            // Throws if this config is already registered.
-            measureThreads.Add(mc, new List<MeasureThread>());
             foreach(MeasureThread mt in ls){
                 mt.startMeasure();
                 measureThreads[mc].Add(mt);

@@ -48,7 +48,12 @@ namespace Garviza.Measurement
         /// </summary>
         public void unregisterAllMeasureConfigs()
         {
-            foreach (MeasureConfig mc in regMeasuresConfigs)
+            MeasureConfig[] all;
+            lock (regMeasuresConfigs)
+            {
+                all = regMeasuresConfigs.ToArray();
+            }
+            foreach (MeasureConfig mc in all)
             {
                 stopMeasure(mc);
             }

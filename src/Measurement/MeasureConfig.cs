@@ -354,7 +354,10 @@ namespace Garviza.Measurement {
             foreach(var channel in mc.connections){
                 if(!connections.Contains(channel)){
                     connections.Add(channel);
-                    data.Add(channel, new List<MeasureData>());
+                    // A channel taken out with removeChannel keeps its data list.
+                    if (!data.ContainsKey(channel)) {
+                        data.Add(channel, new List<MeasureData>());
+                    }
                 }
                 // LastValue
                 if (mc.data[channel].Count>0){
@@ -522,10 +525,13 @@ namespace Garviza.Measurement {
             finally {
                 // Runs after a normal end or an abort. It covers every channel, not only this
                 // line's, so the first thread to finish adds the closing NaN and later threads
-                // find NaN already last.
-                foreach (IConnection c in mc.Connections) {
-                    if (mc.Data[c].Count > 0 && !Double.IsNaN(mc.Data[c][mc.Data[c].Count - 1].Value)) {
-                        mc.addMeasure(c, new MeasureData(HighResClock.Now, Double.NaN));
+                // find NaN already last. It holds the lock of the passes, which other lines'
+                // threads may still be running.
+                lock (mc.Connections) {
+                    foreach (IConnection c in mc.Connections) {
+                        if (mc.Data[c].Count > 0 && !Double.IsNaN(mc.Data[c][mc.Data[c].Count - 1].Value)) {
+                            mc.addMeasure(c, new MeasureData(HighResClock.Now, Double.NaN));
+                        }
                     }
                 }
             }

@@ -43,6 +43,41 @@ namespace Garviza.Tests
             }
         }
 
+        /// <summary>
+        /// A config registered twice leaves its line open no longer than its measurement.
+        /// </summary>
+        [Fact]
+        public void ClosesTheLineOfAConfigRegisteredTwice()
+        {
+            using (var sim = new Sim("ts30.txt"))
+            {
+                Transmitter t = sim.Find(1);
+                MeasureConfig mc = Measurements.Run(t, "P1", "T", null);
+                DataCollector.Instance.registerMeasureConfig(mc);
+                Assert.Throws<ArgumentException>(() => DataCollector.Instance.registerMeasureConfig(mc));
+                DataCollector.Instance.unregisterMeasureConfig(mc);
+                DataCollector.Instance.unregisterMeasureConfig(mc);
+                Assert.False(t.GarvizaCom.Com.IsOpen);
+            }
+        }
+
+        /// <summary>
+        /// A run over a channel taken out of this config is merged with its values.
+        /// </summary>
+        [Fact]
+        public void MergesARunOverARemovedChannel()
+        {
+            PChannel p = new PChannel(new Transmitter());
+            MeasureConfig mc = new MeasureConfig(), other = new MeasureConfig();
+            mc.addChannel(p);
+            mc.removeChannel(p);
+            other.addChannel(p);
+            other.Data[p].Add(new MeasureData(DateTime.Now, 1.5));
+            mc.addMeasureConfig(other);
+            Assert.Equal(new IConnection[] { p }, mc.Connections);
+            Assert.Equal(new[] { 1.5 }, mc.Data[p].Where(d => !double.IsNaN(d.Value)).Select(d => d.Value));
+        }
+
         private class CountingUpdater : IGraphicUpdater
         {
             public int Updates;

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Globalization;
 using System.Text;
+using System.Threading;
 using Garviza.Device;
 using Garviza.Measurement;
 using Garviza.Measurement.Export;
@@ -100,10 +101,145 @@ namespace Garviza.Tests
                 {
                     Assert.Equal(mc.Data[mc.Connections[i]].Select(d => d.Value), recovered.Data[recovered.Connections[i]].Select(d => d.Value));
                 }
+
+                // Cut inside the header, the file has no separator: an empty config, not an endless read.
+                File.WriteAllBytes(path, file.Take(at).ToArray());
+                MeasureConfig cut = null;
+                Assert.True(Ends(() => cut = CcsMeasurePersistent.OpenMeasureConfig(path)));
+                Assert.Empty(cut.Connections);
             }
             finally
             {
                 File.Delete(path);
+            }
+        }
+
+        /// <summary>
+        /// A save path changed during auto-save gets a whole file; a saver made from that file saves it back.
+        /// </summary>
+        [Fact]
+        public void SavesUnderAChangedPathAndSavesAnOpenedFileBack()
+        {
+            string path = Temp(".cc3"), moved = Temp(".cc3");
+            try
+            {
+                MeasureConfig mc;
+                using (var sim = new Sim("ts30.txt"))
+                {
+                    mc = Measurements.Run(sim.Find(1), "P1", "T", null);
+                    mc.Settings.Set("SavePath", path);
+                    mc.Settings.Set("EnableSaving", true);
+                    CcsMeasurePersistent saver = new CcsMeasurePersistent(mc);
+                    DataPersistent.Instance.addSaver(mc, saver);
+                    try
+                    {
+                        mc.startMeasure();
+                        Measurements.Until(() => mc.Connections.All(c => mc.Data[c].Count >= 3));
+                        mc.Settings.Set("SavePath", moved);
+                        saver.updateConfig();
+                        // Already started: this waits for values and stops.
+                        Measurements.StartAndStop(mc);
+                        Measurements.Until(() => Closed(moved));
+                    }
+                    finally
+                    {
+                        DataPersistent.Instance.removeSaver(mc);
+                    }
+                }
+                for (int n = 0; n < 2; n++)
+                {
+                    MeasureConfig opened = CcsMeasurePersistent.OpenMeasureConfig(moved);
+                    Assert.False(opened.Settings.GetBool("recovery", false));
+                    for (int i = 0; i < 2; i++)
+                    {
+                        Assert.Equal(mc.Data[mc.Connections[i]].Select(d => d.Value), opened.Data[opened.Connections[i]].Select(d => d.Value));
+                    }
+                    CcsMeasurePersistent again = new CcsMeasurePersistent(moved);
+                    again.StartAutoSave();
+                    again.EndAutoSave();
+                    Measurements.Until(() => Closed(moved));
+                }
+            }
+            finally
+            {
+                File.Delete(path);
+                File.Delete(moved);
+            }
+        }
+
+        /// <summary>
+        /// Auto-save to a path that cannot be created logs an error (and does not end the program).
+        /// </summary>
+        [Fact]
+        public void LogsAutoSaveToAPathThatCannotBeCreated()
+        {
+            string path = Path.Combine(Temp(""), "missing.cc3");
+            MeasureConfig mc = new MeasureConfig();
+            mc.Settings.Set("SavePath", path);
+            mc.Settings.Set("EnableSaving", true);
+            CcsMeasurePersistent saver = new CcsMeasurePersistent(mc);
+            saver.StartAutoSave();
+            saver.EndAutoSave();
+            Measurements.Until(() => LogEntries.Instance.Logs.Any(l => l.Level == LogLevel.error && l.Message.Contains(path)));
+        }
+
+        /// <summary>
+        /// Under a culture with ',' decimals, a relative time past a day is exported with its hours
+        /// counted on and a number format with '.' before the milliseconds.
+        /// </summary>
+        [Fact]
+        public void ExportsExcelPastADayInACommaCulture()
+        {
+            MeasureConfig mc = new MeasureConfig();
+            PChannel p = new PChannel(new Transmitter());
+            p.Unit = "bar";
+            mc.addChannel(p);
+            mc.UseRelativeTime = true;
+            mc.StartMeasureTime = new DateTime(2024, 1, 1);
+            mc.Data[p].Add(new MeasureData(mc.StartMeasureTime.AddHours(26.5), 1.5));
+            string xlsx = Temp(".xlsx");
+            try
+            {
+                Assert.True(Ends(() =>
+                {
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                    ExportExcel.Export(xlsx, CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, mc);
+                }));
+                using (ExcelPackage xl = new ExcelPackage(new FileInfo(xlsx)))
+                {
+                    ExcelRange cell = xl.Workbook.Worksheets.First().Cells[6, 1];
+                    Assert.Equal(26.5 / 24, cell.GetValue<double>(), 9);
+                    Assert.Equal("[hh]:mm:ss.000", cell.Style.Numberformat.Format);
+                }
+            }
+            finally
+            {
+                File.Delete(xlsx);
+            }
+        }
+
+        /// <summary>
+        /// Runs the action on its own thread: true if it ends within 20 s (a failed export waits in its message box,
+        /// an endless read never ends).
+        /// </summary>
+        private static bool Ends(Action action)
+        {
+            Thread t = new Thread(() => action());
+            t.IsBackground = true;
+            t.Start();
+            return t.Join(20000);
+        }
+
+        private static bool Closed(string path)
+        {
+            try
+            {
+                new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
             }
         }
 
@@ -119,18 +255,7 @@ namespace Garviza.Tests
                 try
                 {
                     Measurements.StartAndStop(mc);
-                    Measurements.Until(() =>
-                    {
-                        try
-                        {
-                            new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
-                            return true;
-                        }
-                        catch (IOException)
-                        {
-                            return false;
-                        }
-                    });
+                    Measurements.Until(() => Closed(path));
                 }
                 finally
                 {

@@ -59,6 +59,8 @@ namespace Garviza.Measurement.Export
                     worksheet.Cells[row + 2, 1].Value = "Measure - Intervall";
                     // The interval is rebuilt as text so that TimeSpan.Parse can read it. For
                     // example, 1 h 2 min 3 s 45 ms with "." as the separator gives "1:02:03.045".
+                    // Number formats are stored with "." whatever the separator; Excel shows the
+                    // reader's own.
                     ExcelTimeOffset = string.Format("{0}:{1:00}:{2:00}{3}{4:000}", mc.MeasureInterval.Hours, mc.MeasureInterval.Minutes, mc.MeasureInterval.Seconds, millisecond_separator, mc.MeasureInterval.Milliseconds);
                     try
                     {
@@ -67,7 +69,7 @@ namespace Garviza.Measurement.Export
                         // separator does not match the culture's decimal separator.
                         tPT3 = TimeSpan.Parse(ExcelTimeOffset);
                         worksheet.Cells[row + 2, 2].Value = tPT3;
-                        worksheet.Cells[row + 2, 2].Style.Numberformat.Format = "hh:mm:ss" + millisecond_separator + "000";
+                        worksheet.Cells[row + 2, 2].Style.Numberformat.Format = "hh:mm:ss.000";
                     }
                     catch (Exception)
                     {
@@ -80,15 +82,13 @@ namespace Garviza.Measurement.Export
                         {
 
 
-                            // The rest of the export keeps using this replaced separator, in both
-                            // the time strings and the number formats.
                             millisecond_separator = curlang;
                             ExcelTimeOffset = string.Format("{0}:{1:00}:{2:00}{3}{4:000}", mc.MeasureInterval.Hours, mc.MeasureInterval.Minutes, mc.MeasureInterval.Seconds, millisecond_separator, mc.MeasureInterval.Milliseconds);
                             try
                             {
                                 tPT3 = TimeSpan.Parse(ExcelTimeOffset);
                                 worksheet.Cells[row + 2, 2].Value = tPT3;
-                                worksheet.Cells[row + 2, 2].Style.Numberformat.Format = "hh:mm:ss" + millisecond_separator + "000";
+                                worksheet.Cells[row + 2, 2].Style.Numberformat.Format = "hh:mm:ss.000";
                             }
                             catch (Exception)
                             {
@@ -194,20 +194,16 @@ namespace Garviza.Measurement.Export
                                 {
                                     TimeSpan t0 = record.Time - mc.StartMeasureTime;
                                     // Days are folded into the hour count so that durations past
-                                    // 24 h keep counting. For example, 1 day 2 h 5 min gives
+                                    // 24 h keep counting. For example, 1 day 2 h 5 min shows as
                                     // "26:05:00.000".
                                     Int32 ix = Convert.ToInt32(t0.Days * 24);
                                     Int32 iH = Convert.ToInt32(t0.Hours);
                                     ix = ix + iH;
 
                                     col = col + 1;
-                                    ExcelTimeOffset = string.Format("{0}:{1:00}:{2:00}{3}{4:000}", ix, t0.Minutes, t0.Seconds, millisecond_separator, t0.Milliseconds);
-                                    // This parse has no local catch. A separator the culture
-                                    // rejects here aborts the whole export through the outer
-                                    // catch.
-                                    tPT3 = TimeSpan.Parse(ExcelTimeOffset);
+                                    tPT3 = new TimeSpan(0, ix, t0.Minutes, t0.Seconds, t0.Milliseconds);
                                     worksheet.Cells[6 + readingIndex, col].Value = tPT3;
-                                    worksheet.Cells[6 + readingIndex, col].Style.Numberformat.Format = "hh:mm:ss" + millisecond_separator + "000";
+                                    worksheet.Cells[6 + readingIndex, col].Style.Numberformat.Format = "[hh]:mm:ss.000";
                                     worksheet.Cells[6 + readingIndex, col].Style.Fill.PatternType = ExcelFillStyle.Solid;
                                     worksheet.Cells[6 + readingIndex, col].Style.Fill.BackgroundColor.SetColor(CCol);
                                 }
@@ -218,7 +214,7 @@ namespace Garviza.Measurement.Export
                                     worksheet.Cells[6 + readingIndex, col].Value = record.Time;
                                     // Absolute times are written as DateTime with a day.month.year
                                     // pattern.
-                                    worksheet.Cells[6 + readingIndex, col].Style.Numberformat.Format = "dd.mm.yyyy hh:mm:ss"  + millisecond_separator + "000";
+                                    worksheet.Cells[6 + readingIndex, col].Style.Numberformat.Format = "dd.mm.yyyy hh:mm:ss.000";
                                     worksheet.Cells[6 + readingIndex, col].Style.Fill.PatternType = ExcelFillStyle.Solid;
                                     worksheet.Cells[6 + readingIndex, col].Style.Fill.BackgroundColor.SetColor(CCol);
                                 }
