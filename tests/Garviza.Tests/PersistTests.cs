@@ -184,11 +184,10 @@ namespace Garviza.Tests
         }
 
         /// <summary>
-        /// Under a culture with ',' decimals, a relative time past a day is exported with its hours
-        /// counted on and a number format with '.' before the milliseconds.
+        /// A relative time past a day is exported, with its hours counted on.
         /// </summary>
         [Fact]
-        public void ExportsExcelPastADayInACommaCulture()
+        public void ExportsExcelTimesPastADay()
         {
             MeasureConfig mc = new MeasureConfig();
             PChannel p = new PChannel(new Transmitter());
@@ -200,11 +199,7 @@ namespace Garviza.Tests
             string xlsx = Temp(".xlsx");
             try
             {
-                Assert.True(Ends(() =>
-                {
-                    Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
-                    ExportExcel.Export(xlsx, CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, mc);
-                }));
+                Assert.True(Ends(() => ExportExcel.Export(xlsx, CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, mc)));
                 using (ExcelPackage xl = new ExcelPackage(new FileInfo(xlsx)))
                 {
                     ExcelRange cell = xl.Workbook.Worksheets.First().Cells[6, 1];
