@@ -364,8 +364,8 @@ namespace Garviza.Device
             set { startupUnits = value; }
             get 
             {
-                //Manually synch the current unit
-                if (vars.ContainsKey("unitName1") && startupUnits != null)                    
+                //Manually synch the current unit (a list read back from a saved file may be empty)
+                if (vars.ContainsKey("unitName1") && startupUnits != null && startupUnits.Count > 5)                    
                     startupUnits[5] = vars["unitName1"].ToString();
                 return startupUnits; 
             }

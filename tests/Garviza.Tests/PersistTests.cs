@@ -115,7 +115,8 @@ namespace Garviza.Tests
         }
 
         /// <summary>
-        /// A save path changed during auto-save gets a whole file; a saver made from that file saves it back.
+        /// A save path changed during auto-save gets a whole file; a saver made from that file saves it back
+        /// (a LEO 1x, whose unit list comes back empty from the file).
         /// </summary>
         [Fact]
         public void SavesUnderAChangedPathAndSavesAnOpenedFileBack()
@@ -124,9 +125,9 @@ namespace Garviza.Tests
             try
             {
                 MeasureConfig mc;
-                using (var sim = new Sim("ts30.txt"))
+                using (var sim = new Sim("leo1x.txt"))
                 {
-                    mc = Measurements.Run(sim.Find(1), "P1", "T", null);
+                    mc = Measurements.Run(sim.Find(3), "P1", "T", null);
                     mc.Settings.Set("SavePath", path);
                     mc.Settings.Set("EnableSaving", true);
                     CcsMeasurePersistent saver = new CcsMeasurePersistent(mc);
