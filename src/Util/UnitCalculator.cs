@@ -57,15 +57,15 @@ namespace Garviza.Util
             {
                 // A new list is built on each call, so adding to or removing from it does not
                 // change units.
-                List<Unit> tmp = new List<Unit>();
+                List<Unit> active = new List<Unit>();
                 foreach (Unit u in units)
                 {
                     if (u.Active)
                     {
-                        tmp.Add(u);
+                        active.Add(u);
                     }
                 }
-                return tmp; 
+                return active; 
             }
             
         }
