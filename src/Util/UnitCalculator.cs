@@ -348,7 +348,7 @@ namespace Garviza.Util
     }
 
     /// <summary>
-    /// The unit class. Every Unit have a name and a factor and offset to the bar unit. e.g. kPa -> bar: factor 1000, offset 0
+    /// The unit class. Every Unit have a name and a factor and offset to the bar unit. e.g. bar -> kPa: factor 100, offset 0
     /// </summary>
     public class Unit
     {
