@@ -65,7 +65,7 @@ namespace Garviza.Debug {
             foreach (MethodInfo mi in myArrayMethodInfo) {
                 // Methods marked DisableDebug are skipped. An inherited copy of the attribute is
                 // not looked at.
-                if(!((DisableDebug)Attribute.GetCustomAttribute(mi,typeof(DisableDebug),false) is DisableDebug)){
+                if(!(Attribute.GetCustomAttribute(mi,typeof(DisableDebug),false) is DisableDebug)){
                     // Leaves out property accessors. Any method whose name contains get_ or set_
                     // anywhere is left out as well.
                     if (!mi.Name.Contains("set_") && !mi.Name.Contains("get_")) {
