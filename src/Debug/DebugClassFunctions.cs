@@ -54,23 +54,23 @@ namespace Garviza.Debug {
             this.sweepFunctions = new List<DebugFunctionSweepControl>();
             // GetMethods also returns public methods inherited from Object, such as ToString and
             // GetHashCode, so they get controls too.
-            MethodInfo[] myArrayMethodInfo = debugClass.GetType().GetMethods();
+            MethodInfo[] methods = debugClass.GetType().GetMethods();
             this.myAssemblyName = new AssemblyName();
             this.myAssemblyName.Name = "assembly" + debugClass.ToString();
             // One dynamic assembly per object, named from the object's ToString.
             this.myAssembly = Thread.GetDomain().DefineDynamicAssembly(myAssemblyName, AssemblyBuilderAccess.RunAndSave);
             this.myModule = myAssembly.DefineDynamicModule(myAssemblyName.Name);
-            DebugFunctionControl subNewFunctionControl;
+            DebugFunctionControl functionControl;
             DebugFunctionSweepControl sweepControl;
-            foreach (MethodInfo mi in myArrayMethodInfo) {
+            foreach (MethodInfo mi in methods) {
                 // Methods marked DisableDebug are skipped. An inherited copy of the attribute is
                 // not looked at.
                 if(!(Attribute.GetCustomAttribute(mi,typeof(DisableDebug),false) is DisableDebug)){
                     // Leaves out property accessors. Any method whose name contains get_ or set_
                     // anywhere is left out as well.
                     if (!mi.Name.Contains("set_") && !mi.Name.Contains("get_")) {
-                        subNewFunctionControl = new DebugFunctionControl(debugClass, mi, this.myModule);
-                        functions.Add(subNewFunctionControl);
+                        functionControl = new DebugFunctionControl(debugClass, mi, this.myModule);
+                        functions.Add(functionControl);
                         sweepControl = new DebugFunctionSweepControl(this.debugClass, mi, this.myModule);
                         this.sweepFunctions.Add(sweepControl);
                     }

@@ -134,23 +134,23 @@ namespace Garviza.Debug {
             // Only finishTest re-enables the button, after the worker is done, so each control has
             // at most one run active at a time.
             this.runFunction_btn.Enabled = false;
-            ParameterInfo[] myIParameterInfo = mi.GetParameters();
+            ParameterInfo[] parameters = mi.GetParameters();
             this.result_tb.Text = "";
             this.error_tb.Text = "";
 
             List<object[]> runs;
             if (minMax_rdio.Checked) {
-                runs = this.getMinMaxRuns(myIParameterInfo);
+                runs = this.getMinMaxRuns(parameters);
             } else {
-                object[] minValues = new object[myIParameterInfo.Length];
-                object[] maxValues = new object[myIParameterInfo.Length];
-                for (int i = 0; i < myIParameterInfo.Length; i++) {
+                object[] minValues = new object[parameters.Length];
+                object[] maxValues = new object[parameters.Length];
+                for (int i = 0; i < parameters.Length; i++) {
                     // The grid objects are read here on the UI thread, which fixes the bounds
                     // before the worker starts.
-                    minValues[i] = this.propertyType.InvokeMember(myIParameterInfo[i].Name, BindingFlags.GetProperty, null, this.minSendObject, new object[]{});
-                    maxValues[i] = this.propertyType.InvokeMember(myIParameterInfo[i].Name, BindingFlags.GetProperty, null, this.maxSendObject, new object[]{});
+                    minValues[i] = this.propertyType.InvokeMember(parameters[i].Name, BindingFlags.GetProperty, null, this.minSendObject, new object[]{});
+                    maxValues[i] = this.propertyType.InvokeMember(parameters[i].Name, BindingFlags.GetProperty, null, this.maxSendObject, new object[]{});
                 }
-                runs = this.getSweepRuns(minValues, maxValues, myIParameterInfo);
+                runs = this.getSweepRuns(minValues, maxValues, parameters);
             }
 
             this.testCnt_tb.Text = runs.Count.ToString();
