@@ -172,8 +172,7 @@ namespace Garviza.Debug {
                         // resultType for later runs. Its name prefix differs from the parameter
                         // type's, so both fit in the shared module.
                         if (resultType == null) {
-                            ModuleBuilder mb1 = this.mb;
-                            TypeBuilder resultPropertieBuilder = mb1.DefineType("sweepresult_" + mi.Name + "_" + mi.GetHashCode().ToString() + "_propertie", TypeAttributes.Public);
+                            TypeBuilder resultPropertieBuilder = this.mb.DefineType("sweepresult_" + mi.Name + "_" + mi.GetHashCode().ToString() + "_propertie", TypeAttributes.Public);
                             FieldBuilder resultField = resultPropertieBuilder.DefineField("result", mi.ReturnType, FieldAttributes.Private);
                             PropertyBuilder resultProperty = resultPropertieBuilder.DefineProperty("Result", System.Reflection.PropertyAttributes.HasDefault, mi.ReturnType, null);
 
