@@ -87,7 +87,7 @@ namespace Garviza.Util
             }
         }
 
-        private String PutIntoQuotes(string value)
+        private String EmptyIfNull(string value)
         {
             return value ?? "";
         }
@@ -98,7 +98,7 @@ namespace Garviza.Util
             {
                 // A null path becomes "", for which DirectoryInfo throws. The empty catch swallows
                 // that and any I/O error, and the scan stops at the failure.
-                path = PutIntoQuotes(path);
+                path = EmptyIfNull(path);
 
                 DirectoryInfo dirInfo = new DirectoryInfo(path);
                 foreach (FileInfo fileInfo in dirInfo.GetFiles("*.lang"))
