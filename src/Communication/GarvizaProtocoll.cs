@@ -700,7 +700,7 @@ namespace Garviza.Communication
 				/// </summary>
 				private byte[] crc16(byte[] buffer, int offset, int bteCount)
         {
-            bool j;
+            bool lowBitSet;
             //0xFFFF;
             ushort crc = 65535;
 
@@ -712,14 +712,14 @@ namespace Garviza.Communication
                 {
                     if(crc % 2 == 1)
                     {
-                        j = true;
+                        lowBitSet = true;
                     }
                     else
                     {
-                        j = false;
+                        lowBitSet = false;
                     }
                     crc = (ushort)(crc / 2);
-                    if(j)
+                    if(lowBitSet)
                     {
                         crc = (ushort)(crc ^ 0xA001);
                     }
