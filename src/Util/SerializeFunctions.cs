@@ -34,143 +34,143 @@ namespace Garviza.Util
         /// be stored successful into a XML-Document. Therefore, it is necessary to seporate it into a List and read them
         /// again after loading.
         /// </summary>
-        /// <param name="strs">The dictionary that should be convert. It could be every dictionary whose key is type of string
-        /// and the value also.</param>
+        /// <param name="dictionary">The dictionary that should be convert. It could be every dictionary whose key and value types
+        /// are listed below.</param>
         /// <returns>Returns the generic List of DictionaryEntry. If somebody likes to store an own type e.g. string[] he
         /// have to overwrite the the function DictionaryToListUser to configurate it.</returns>
-        public List<DictionaryEntry> DictionarytoList(ICollection strs)
+        public List<DictionaryEntry> DictionarytoList(ICollection dictionary)
         {
             // XmlSerializer cannot store types that implement IDictionary, so the pairs are
             // flattened into DictionaryEntry items that a list can hold and that can be rebuilt
             // after loading.
-            List<DictionaryEntry> s = new List<DictionaryEntry>();
+            List<DictionaryEntry> entries = new List<DictionaryEntry>();
 
             // Each branch matches one exact closed Dictionary type or a subclass of it. Generic
             // dictionaries are not variant, so a Dictionary<string, string> never enters the
             // Dictionary<string, object> branch, and the order of the branches does not matter.
-            if (strs is Dictionary<long, string>)
+            if (dictionary is Dictionary<long, string>)
             {
-                Dictionary<long, string> sic = (Dictionary<long, string>)strs;
+                Dictionary<long, string> sic = (Dictionary<long, string>)dictionary;
                 foreach (KeyValuePair<long, string> kvp in sic)
                 {
                     // Keys and values are kept as they are, boxed: {5: "x"} gives one entry with
                     // Key 5L and Value "x".
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<string, Transmitter>)
+            else if (dictionary is Dictionary<string, Transmitter>)
             {
-                Dictionary<string, Transmitter> sic = (Dictionary<string, Transmitter>)strs;
+                Dictionary<string, Transmitter> sic = (Dictionary<string, Transmitter>)dictionary;
                 foreach (KeyValuePair<string, Transmitter> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<string, TVar>)
+            else if (dictionary is Dictionary<string, TVar>)
             {
-                Dictionary<string, TVar> sic = (Dictionary<string, TVar>)strs;
+                Dictionary<string, TVar> sic = (Dictionary<string, TVar>)dictionary;
                 foreach (KeyValuePair<string, TVar> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<Channel, double>)
+            else if (dictionary is Dictionary<Channel, double>)
             {
-                Dictionary<Channel, double> sic = (Dictionary<Channel, double>)strs;
+                Dictionary<Channel, double> sic = (Dictionary<Channel, double>)dictionary;
                 foreach (KeyValuePair<Channel, double> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<Channel, System.Drawing.Color>)
+            else if (dictionary is Dictionary<Channel, System.Drawing.Color>)
             {
-                Dictionary<Channel, System.Drawing.Color> sic = (Dictionary<Channel, System.Drawing.Color>)strs;
+                Dictionary<Channel, System.Drawing.Color> sic = (Dictionary<Channel, System.Drawing.Color>)dictionary;
                 foreach (KeyValuePair<Channel, System.Drawing.Color> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<string, string>) // string - string
+            else if (dictionary is Dictionary<string, string>) // string - string
             {
-                Dictionary<string, string> sic = (Dictionary<string, string>)strs;
+                Dictionary<string, string> sic = (Dictionary<string, string>)dictionary;
                 foreach (KeyValuePair<string, string> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<string, Channel>)
+            else if (dictionary is Dictionary<string, Channel>)
             {
-                Dictionary<string, Channel> sic = (Dictionary<string, Channel>)strs;
+                Dictionary<string, Channel> sic = (Dictionary<string, Channel>)dictionary;
                 foreach (KeyValuePair<string, Channel> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<string, bool>) // it s conceivable that Settings could be loaded
+            else if (dictionary is Dictionary<string, bool>) // it s conceivable that Settings could be loaded
             {
-                Dictionary<string, bool> sic = (Dictionary<string, bool>)strs;
+                Dictionary<string, bool> sic = (Dictionary<string, bool>)dictionary;
                 foreach (KeyValuePair<string, bool> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<string, byte>) // it s conceivable that Settings could be loaded
+            else if (dictionary is Dictionary<string, byte>) // it s conceivable that Settings could be loaded
             {
-                Dictionary<string, byte> sic = (Dictionary<string, byte>)strs;
+                Dictionary<string, byte> sic = (Dictionary<string, byte>)dictionary;
                 foreach (KeyValuePair<string, byte> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<string, int>)
+            else if (dictionary is Dictionary<string, int>)
             {
-                Dictionary<string, int> sic = (Dictionary<string, int>)strs;
+                Dictionary<string, int> sic = (Dictionary<string, int>)dictionary;
                 foreach (KeyValuePair<string, int> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<string, long>)
+            else if (dictionary is Dictionary<string, long>)
             {
-                Dictionary<string, long> sic = (Dictionary<string, long>)strs;
+                Dictionary<string, long> sic = (Dictionary<string, long>)dictionary;
                 foreach (KeyValuePair<string, long> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<string, double>)
+            else if (dictionary is Dictionary<string, double>)
             {
-                Dictionary<string, double> sic = (Dictionary<string, double>)strs;
+                Dictionary<string, double> sic = (Dictionary<string, double>)dictionary;
                 foreach (KeyValuePair<string, double> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
-            else if (strs is Dictionary<string, object>)
+            else if (dictionary is Dictionary<string, object>)
             {
                 // Values pass through as plain objects, so whatever types they hold end up in the
                 // list unchanged.
-                Dictionary<string, object> sic = (Dictionary<string, object>)strs;
+                Dictionary<string, object> sic = (Dictionary<string, object>)dictionary;
                 foreach (KeyValuePair<string, object> kvp in sic)
                 {
-                    s.Add(new DictionaryEntry(kvp.Key, kvp.Value));
+                    entries.Add(new DictionaryEntry(kvp.Key, kvp.Value));
                 }
             }
             // no type has been found now it must be user var type
-            if (s.Count > 0)
+            if (entries.Count > 0)
             {
                 // An empty dictionary of a listed type also lands in the else branch, and so does
-                // an unlisted type, which matches no branch and leaves s empty. The base hook
+                // an unlisted type, which matches no branch and leaves entries empty. The base hook
                 // returns an empty list, so the result is never null.
-                return s;
+                return entries;
             }
             else
             {
-                return (DictionaryToListUser(strs));
+                return (DictionaryToListUser(dictionary));
             }
         }
 
-        protected virtual List<DictionaryEntry> DictionaryToListUser(ICollection strs)
+        protected virtual List<DictionaryEntry> DictionaryToListUser(ICollection dictionary)
         {
             // Override this to convert dictionary types not listed above. It is also called for
             // empty dictionaries of listed types.
