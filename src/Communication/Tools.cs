@@ -41,7 +41,7 @@ namespace Garviza.Communication{
             /// </summary>
             /// <param name="key">Config name</param>
             /// <param name="value">config value</param>
-            /// <returns>true falls der Wert zuvor vorhanden war</returns>
+            /// <returns>true falls sich der Wert dadurch geändert hat</returns>
             bool setConfig(string key,object value);
             /// <summary>
             /// Liefert einen Value zu einem Key zurück. Falls kein Wert vorhanden sein sollte null
