@@ -60,10 +60,10 @@ namespace Garviza.Measurement
         /// </summary>
         private void openFile()
         {
-            int tr = 0;
+            int attempts = 0;
             bool succ = false;
 
-            while (!succ && tr < 10)
+            while (!succ && attempts < 10)
             {
                 try
                 {
@@ -74,7 +74,7 @@ namespace Garviza.Measurement
                 }
                 catch (Exception)
                 {
-                    tr++;
+                    attempts++;
                     Thread.Sleep(50);
                 }
             }
@@ -205,7 +205,6 @@ namespace Garviza.Measurement
             int start = 0, end = 0;
             Int16 connIndex = 0;
             List<MeasureData> buffer = new List<MeasureData>();
-            LogEntries log = LogEntries.Instance;
 
             foreach (IConnection conn in mc.Connections)
             {
@@ -252,8 +251,7 @@ namespace Garviza.Measurement
         /// </summary>
         private void saveHeader()
         {
-            string stringVal = createHeader();
-            sw.Write(stringVal);
+            sw.Write(createHeader());
             sw.Flush();
             // A UTF-8 header never contains a 0xFF byte, so the first run of four marks its end
             // for both readers.
@@ -312,7 +310,6 @@ namespace Garviza.Measurement
             MeasureConfig mcR = null;
             bool headerLoaded = false;
 
-            LogEntries log = LogEntries.Instance;
             ext = Path.GetExtension(path);
             FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read);
             BinaryReader br = new BinaryReader(fs);
@@ -375,7 +372,7 @@ namespace Garviza.Measurement
                 rep = 0;
                 while (rep < 4)
                 {
-                    byte myb = (byte)br.ReadByte();
+                    byte myb = br.ReadByte();
                     if (myb == 255)
                     {
                         rep++;
