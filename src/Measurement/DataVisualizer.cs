@@ -50,8 +50,6 @@ namespace Garviza.Measurement
         /// <param name="graphicUpdater">Der zu regristierende IGraphicUpdater.</param>
         public void addUpdater(MeasureConfig mc, IGraphicUpdater graphicUpdater)
         {
-            MeasureConfig mcCopy = mc;
-            IGraphicUpdater guCopy = graphicUpdater;
             // Registration is queued to the thread pool, so the updater may not be listed yet when
             // this returns; the lock orders it against the refresh loop.
             ThreadPool.QueueUserWorkItem(delegate
@@ -60,11 +58,11 @@ namespace Garviza.Measurement
                 {
                     if (!updater.ContainsKey(mc))
                     {
-                        updater.Add(mcCopy, new List<IGraphicUpdater>());
+                        updater.Add(mc, new List<IGraphicUpdater>());
                     }
-                    if (!updater[mcCopy].Contains(guCopy))
+                    if (!updater[mc].Contains(graphicUpdater))
                     {
-                        updater[mcCopy].Add(guCopy);
+                        updater[mc].Add(graphicUpdater);
                     }
                 }
             });
