@@ -46,15 +46,15 @@ using System;
         /// running, and the lines opened so far are closed again.
         /// </summary>
         protected override void startMeasure(MeasureConfig mc) {
-            List<MeasureThread> ls = new List<MeasureThread>();
-            List<String> channels = new List<string>();
+            List<MeasureThread> threads = new List<MeasureThread>();
+            List<String> lineNames = new List<string>();
             try {
                 foreach (IConnection c in mc.Connections) {
-                    if (channels.IndexOf(c.Connection.Name) < 0) {
-                        channels.Add(c.Connection.Name);
+                    if (lineNames.IndexOf(c.Connection.Name) < 0) {
+                        lineNames.Add(c.Connection.Name);
                         c.Connection.open(mc);
                         MeasureThread mt = new MeasureThread(mc, c.Connection);
-                        ls.Add(mt);
+                        threads.Add(mt);
                     }
                 }
                 // Throws if this config is already registered.
@@ -62,13 +62,13 @@ using System;
             } catch (Exception) {
                 // Each line named so far was opened (or tried) once for this call.
                 foreach (IConnection c in mc.Connections) {
-                    if (channels.Remove(c.Connection.Name)) {
+                    if (lineNames.Remove(c.Connection.Name)) {
                         c.Connection.close(mc);
                     }
                 }
                 throw;
             }
-            foreach(MeasureThread mt in ls){
+            foreach(MeasureThread mt in threads){
                 mt.startMeasure();
                 measureThreads[mc].Add(mt);
 
