@@ -405,7 +405,7 @@ namespace Garviza.Measurement {
         private Boolean run;
         private bool insleep;
         private Communication.ICommunication com;
-        private Thread t;
+        private Thread thread;
         private Util.LogEntries log;
         private long measureCount;
 
@@ -420,7 +420,7 @@ namespace Garviza.Measurement {
         }
 
         public System.Threading.ThreadState state {
-            get { return t.ThreadState; }
+            get { return thread.ThreadState; }
         }
 
         public Communication.ICommunication Com {
@@ -430,9 +430,9 @@ namespace Garviza.Measurement {
         public MeasureThread(MeasureConfig mc,Communication.ICommunication com) {
             this.mc = mc;
             this.com = com;
-            t = new Thread(new ThreadStart(this.Measure));
+            thread = new Thread(new ThreadStart(this.Measure));
             
-            t.Priority = ThreadPriority.Highest;
+            thread.Priority = ThreadPriority.Highest;
             log =Util.LogEntries.Instance;
             insleep = false;
             measureCount = 0;
@@ -440,7 +440,7 @@ namespace Garviza.Measurement {
 
         public void startMeasure() {
             run = true;
-            t.Start();
+            thread.Start();
         }
 
         /// <summary>
@@ -450,11 +450,11 @@ namespace Garviza.Measurement {
         public void stopMeasure() {
             run = false;
             if (insleep) {
-                t.Abort();
+                thread.Abort();
             }
         }
         public void AbortMeasure() {
-            t.Abort();
+            thread.Abort();
         }
 
         public void Measure() {
@@ -463,7 +463,7 @@ namespace Garviza.Measurement {
                     // The next deadline is taken before polling. With a 1 s interval and a 300 ms
                     // pass, the thread sleeps 700 ms. A pass longer than the interval gets no
                     // sleep.
-                    DateTime t = HighResClock.Now.Add(mc.MeasureInterval);
+                    DateTime next = HighResClock.Now.Add(mc.MeasureInterval);
                     // All threads of one config lock the same list, so passes on different lines
                     // run one after another.
                     lock (mc.Connections) {
@@ -511,7 +511,7 @@ namespace Garviza.Measurement {
                     }
                     if(run) {
                         insleep = true;
-                        TimeSpan ts = t - HighResClock.Now;
+                        TimeSpan ts = next - HighResClock.Now;
                         if (ts.Ticks > 0) {
                             Thread.Sleep(ts);
                         }
