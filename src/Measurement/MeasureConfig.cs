@@ -89,8 +89,7 @@ namespace Garviza.Measurement {
         // interface type. The setter casts each element to IDevice.
         public object[] MeasureDevicesSer {
             get {
-                object[] t = measureDevices.ToArray();
-                return t;
+                return measureDevices.ToArray();
             }
             set {
                 measureDevices = new List<IDevice>();
@@ -323,9 +322,9 @@ namespace Garviza.Measurement {
             foreach (DictionaryEntry de in connectionsDict) {
                 // Only the text before the first ':' and the text between the first and second ':'
                 // are used. The stored index is ignored, so channels are added in entry order.
-                String[] de1 = ((String)de.Key).Split(new char[] {':'});
+                String[] keyParts = ((String)de.Key).Split(new char[] {':'});
                 List<IConnection> channels = new List<IConnection>();
-                string id = de1[0];
+                string id = keyParts[0];
                 try {
                     if (deviceDict.ContainsKey(id)) {
                         channels = deviceDict[id].Connections;
@@ -340,7 +339,7 @@ namespace Garviza.Measurement {
                         }
                     }
                     foreach (IConnection c in channels) {
-                        if (c.Name == de1[1]) {
+                        if (c.Name == keyParts[1]) {
                             addChannel(c);
                         }
                     }
