@@ -36,17 +36,16 @@ namespace Garviza.Measurement.Export
                     ExcelWorksheets sheets = pck.Workbook.Worksheets;
                     string name = "CCS30Export - ";
 
-                    DateTime dt = DateTime.Now;
                     // The sheet name carries the date in the current culture's short format.
-                    ExcelWorksheet worksheet = sheets.Add(name + dt.ToShortDateString());
+                    ExcelWorksheet worksheet = sheets.Add(name + DateTime.Now.ToShortDateString());
 
                     Int32 col = 1;
                     Int32 row = 1;
                     Int32 rowStart = 2;
                     Int32 MaxValues = mc.Connections.Count;
                     Int32 MaxRow = 0;
-                    String ExcelTimeOffset;
-                    TimeSpan tPT3;
+                    String intervalText;
+                    TimeSpan duration;
 
 
                     //Name
@@ -61,33 +60,33 @@ namespace Garviza.Measurement.Export
                     // example, 1 h 2 min 3 s 45 ms with "." as the separator gives "1:02:03.045".
                     // Number formats are stored with "." whatever the separator; Excel shows the
                     // reader's own.
-                    ExcelTimeOffset = string.Format("{0}:{1:00}:{2:00}{3}{4:000}", mc.MeasureInterval.Hours, mc.MeasureInterval.Minutes, mc.MeasureInterval.Seconds, millisecond_separator, mc.MeasureInterval.Milliseconds);
+                    intervalText = string.Format("{0}:{1:00}:{2:00}{3}{4:000}", mc.MeasureInterval.Hours, mc.MeasureInterval.Minutes, mc.MeasureInterval.Seconds, millisecond_separator, mc.MeasureInterval.Milliseconds);
                     try
                     {
 
                         // TimeSpan.Parse uses the current culture, so it fails if the caller's
                         // separator does not match the culture's decimal separator.
-                        tPT3 = TimeSpan.Parse(ExcelTimeOffset);
-                        worksheet.Cells[row + 2, 2].Value = tPT3;
+                        duration = TimeSpan.Parse(intervalText);
+                        worksheet.Cells[row + 2, 2].Value = duration;
                         worksheet.Cells[row + 2, 2].Style.Numberformat.Format = "hh:mm:ss.000";
                     }
                     catch (Exception)
                     {
-                        string curlang = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+                        string cultureSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 
                         // A retry only makes sense when the culture's separator differs from the
                         // one already tried. If they are the same, the interval cell stays empty
                         // and no message is shown.
-                        if (millisecond_separator != curlang)
+                        if (millisecond_separator != cultureSeparator)
                         {
 
 
-                            millisecond_separator = curlang;
-                            ExcelTimeOffset = string.Format("{0}:{1:00}:{2:00}{3}{4:000}", mc.MeasureInterval.Hours, mc.MeasureInterval.Minutes, mc.MeasureInterval.Seconds, millisecond_separator, mc.MeasureInterval.Milliseconds);
+                            millisecond_separator = cultureSeparator;
+                            intervalText = string.Format("{0}:{1:00}:{2:00}{3}{4:000}", mc.MeasureInterval.Hours, mc.MeasureInterval.Minutes, mc.MeasureInterval.Seconds, millisecond_separator, mc.MeasureInterval.Milliseconds);
                             try
                             {
-                                tPT3 = TimeSpan.Parse(ExcelTimeOffset);
-                                worksheet.Cells[row + 2, 2].Value = tPT3;
+                                duration = TimeSpan.Parse(intervalText);
+                                worksheet.Cells[row + 2, 2].Value = duration;
                                 worksheet.Cells[row + 2, 2].Style.Numberformat.Format = "hh:mm:ss.000";
                             }
                             catch (Exception)
@@ -102,7 +101,7 @@ namespace Garviza.Measurement.Export
                     List<IConnection> connections = new List<IConnection>();
                     foreach (List<MeasureData> l in mc.Data.Values)
                     {
-                        MaxRow = Math.Max(MaxRow, (Int32)l.Count);
+                        MaxRow = Math.Max(MaxRow, l.Count);
                     }
                     connections.AddRange(mc.Data.Keys);
                     connections.Sort(new ConnectionComparerSN<IConnection>());
@@ -196,13 +195,13 @@ namespace Garviza.Measurement.Export
                                     // Days are folded into the hour count so that durations past
                                     // 24 h keep counting. For example, 1 day 2 h 5 min shows as
                                     // "26:05:00.000".
-                                    Int32 ix = Convert.ToInt32(t0.Days * 24);
-                                    Int32 iH = Convert.ToInt32(t0.Hours);
-                                    ix = ix + iH;
+                                    Int32 hours = t0.Days * 24;
+                                    Int32 hourOfDay = t0.Hours;
+                                    hours = hours + hourOfDay;
 
                                     col = col + 1;
-                                    tPT3 = new TimeSpan(0, ix, t0.Minutes, t0.Seconds, t0.Milliseconds);
-                                    worksheet.Cells[6 + readingIndex, col].Value = tPT3;
+                                    duration = new TimeSpan(0, hours, t0.Minutes, t0.Seconds, t0.Milliseconds);
+                                    worksheet.Cells[6 + readingIndex, col].Value = duration;
                                     worksheet.Cells[6 + readingIndex, col].Style.Numberformat.Format = "[hh]:mm:ss.000";
                                     worksheet.Cells[6 + readingIndex, col].Style.Fill.PatternType = ExcelFillStyle.Solid;
                                     worksheet.Cells[6 + readingIndex, col].Style.Fill.BackgroundColor.SetColor(CCol);
