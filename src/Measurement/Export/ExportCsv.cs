@@ -54,15 +54,15 @@ namespace Garviza.Measurement.Export{
             sw.WriteLine(columnValue);
 
             //write measure data
-            int valueIndex = 0;
+            int rowCount = 0;
             Dictionary<IConnection, int> valueCountList = new Dictionary<IConnection, int>();
             foreach(IConnection c in mc.Connections){
                 valueCountList.Add(c, mc.Data[c].Count);
-                valueIndex = Math.Max(valueIndex, mc.Data[c].Count);
+                rowCount = Math.Max(rowCount, mc.Data[c].Count);
             }
             String last_column_value = "";
             // Rows run up to the longest channel. Shorter channels are padded with ";;".
-            for (int i = 0; i < valueIndex; i++) {
+            for (int i = 0; i < rowCount; i++) {
                 columnValue = "";
                 for (int j = 0; j < mc.Connections.Count; j++)
                 { 
@@ -74,9 +74,9 @@ namespace Garviza.Measurement.Export{
                             TimeSpan ts = md.Time - mc.StartMeasureTime;
                             // Days are folded into the hours, so 1 day 2 h 3 min 4.005 s is
                             // written as "26:03:04.005".
-                            int h = Convert.ToInt32(ts.Days * 24);
-                            int h2 = Convert.ToInt32(ts.Hours);
-                            h = h + h2;
+                            int h = ts.Days * 24;
+                            int hourOfDay = ts.Hours;
+                            h = h + hourOfDay;
                             columnValue = columnValue + h.ToString("#0") + ":"+ts.Minutes.ToString("00")+":"+ ts.Seconds.ToString("00")+"."+ts.Milliseconds.ToString("000")+";";
                         }
                         else
