@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Garviza.Measurement
 {
     /// <summary>
-    /// Base of DataVisualizer and DataPersistent: the config list is updated first, then
-    /// startMeasure or stopMeasure runs outside the lock.
+    /// Base of DataCollector, DataVisualizer and DataPersistent: the config list is updated
+    /// first, then startMeasure or stopMeasure runs outside the lock.
     /// </summary>
     public abstract class DataHandler
     {
