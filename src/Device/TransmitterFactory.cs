@@ -404,29 +404,29 @@ namespace Garviza.Device
                     }
                     else
                     {
-                        uint num;
-                        uint num2;
+                        uint pressureMask;
+                        uint temperatureMask;
                         BitArray bitArray;
                         // This reuses a, overwriting the identification bytes; from here on a
                         // holds the two channel-mask bytes. It uses address, which the branches
                         // above may have changed to 250.
                         a = con.F100(address, 2);
-                        num = (uint)a[0];
-                        num2 = (uint)a[1];
+                        pressureMask = (uint)a[0];
+                        temperatureMask = (uint)a[1];
                         // Both mask bytes are ORed, so a channel flag set in either byte counts.
                         // Bits 0–2 flag pressure channels and bits 3–5 flag temperature channels;
-                        // for example, a[0]=0x05 and a[1]=0x18 give num3=0x1D, pressure bits 0 and
+                        // for example, a[0]=0x05 and a[1]=0x18 give channelMask=0x1D, pressure bits 0 and
                         // 2, and temperature bits 3 and 4.
-                        uint num3 = num | num2;
-                        num = num3 & 7u;
-                        num2 = num3 & 56u;
+                        uint channelMask = pressureMask | temperatureMask;
+                        pressureMask = channelMask & 7u;
+                        temperatureMask = channelMask & 56u;
                         // THB never gets pressure channels from the mask; only temperature and
                         // conductivity channels apply to it.
                         if (!result.GetType().Equals(typeof(THB)))
                         {
                             bitArray = new BitArray(new byte[]
                             {
-                        (byte)num
+                        (byte)pressureMask
                             });
                             for (int i = 0; i <= 2; i++)
                             {
@@ -442,7 +442,7 @@ namespace Garviza.Device
                         }
                         bitArray = new BitArray(new byte[]
                         {
-                            (byte)num2
+                            (byte)temperatureMask
                         });
                         for (int j = 3; j <= 5; j++)
                         {
@@ -456,11 +456,10 @@ namespace Garviza.Device
                         }
                         if (result.Type == "S30X2")
                         {
-                            // num2 was masked with 56 above, which drops bit 7, so the raw second
-                            // byte is reloaded here. The conductivity flag is read only from bit 7
+                            // temperatureMask was masked with 56 above, which drops bit 7, so the raw
+                            // second byte is used here. The conductivity flag is read only from bit 7
                             // of a[1], never from a[0].
-                            num2 = a[1];
-                            bitArray = new BitArray(new byte[] { (byte)num2 });
+                            bitArray = new BitArray(new byte[] { a[1] });
                             if (bitArray[7])
                             {
                                 ConductivityChannel channel = new ConductivityChannel(result);
@@ -475,8 +474,7 @@ namespace Garviza.Device
                         }
                         if (result.Type == "S30X2P")
                         {
-                            num2 = a[1];
-                            bitArray = new BitArray(new byte[] { (byte)num2 });
+                            bitArray = new BitArray(new byte[] { a[1] });
                             if (bitArray[7])
                             {
                                 ConductivityChannel channel = new ConductivityChannel(result);
