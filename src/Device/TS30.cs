@@ -204,39 +204,39 @@ namespace Garviza.Device
         {
             byte[] result;
             byte resultByte;
-            Channel c = new AChannel(this);
-            c.Number = Channel.ChannelNameToNr("Analog 1");
-            Channels.Add(c.Name, c);
-            Channel c2 = new CChannel(this);
-            c2.Number = Channel.ChannelNameToNr("Ch0");
-            Channels.Add(c2.Name, c2);
+            Channel analogChannel = new AChannel(this);
+            analogChannel.Number = Channel.ChannelNameToNr("Analog 1");
+            Channels.Add(analogChannel.Name, analogChannel);
+            Channel ch0Channel = new CChannel(this);
+            ch0Channel.Number = Channel.ChannelNameToNr("Ch0");
+            Channels.Add(ch0Channel.Name, ch0Channel);
             result = bus.F100(address, 3);
 
-            SChannel ssc = null;
-            SChannel ssc2 = null;
+            SChannel switch1Channel = null;
+            SChannel switch2Channel = null;
             // From 2.40, byte 0 packs both switches. Switch 1 uses mask 7 (bits 0 to 2) with
             // enable bit 3, and Switch 2 uses mask 112 (bits 4 to 6) with enable bit 7.
             if (this.softwareGreaterEqual(2, 40))
             {
-                ssc = new SChannel(this);
-                ssc.Number = Channel.ChannelNameToNr("Switch 1");
-                ssc.Vars.Add("switchSourceChannel", new F100MaskedByte(this, result, 3, 0, 7, "0 = CH0; 1 = P1; 2 = P2", SecurityLevel.Admin, SecurityLevel.Normal));
-                ssc.Vars.Add("switchOutputEnabled", new F100Boolean(this, result, 3, 0, 3, SecurityLevel.Admin, SecurityLevel.Normal));
-                channels.Add("Switch 1", ssc);
+                switch1Channel = new SChannel(this);
+                switch1Channel.Number = Channel.ChannelNameToNr("Switch 1");
+                switch1Channel.Vars.Add("switchSourceChannel", new F100MaskedByte(this, result, 3, 0, 7, "0 = CH0; 1 = P1; 2 = P2", SecurityLevel.Admin, SecurityLevel.Normal));
+                switch1Channel.Vars.Add("switchOutputEnabled", new F100Boolean(this, result, 3, 0, 3, SecurityLevel.Admin, SecurityLevel.Normal));
+                channels.Add("Switch 1", switch1Channel);
 
-                ssc2 = new SChannel(this);
-                ssc2.Number = Channel.ChannelNameToNr("Switch 2");
-                ssc2.Vars.Add("switchSourceChannel", new F100MaskedByte(this, result, 3, 0, 112, "0 = CH0; 1 = P1; 2 = P2", SecurityLevel.Admin, SecurityLevel.Normal));
-                ssc2.Vars.Add("switchOutputEnabled", new F100Boolean(this, result, 3, 0, 7, SecurityLevel.Admin, SecurityLevel.Normal));
-                channels.Add("Switch 2", ssc2);
+                switch2Channel = new SChannel(this);
+                switch2Channel.Number = Channel.ChannelNameToNr("Switch 2");
+                switch2Channel.Vars.Add("switchSourceChannel", new F100MaskedByte(this, result, 3, 0, 112, "0 = CH0; 1 = P1; 2 = P2", SecurityLevel.Admin, SecurityLevel.Normal));
+                switch2Channel.Vars.Add("switchOutputEnabled", new F100Boolean(this, result, 3, 0, 7, SecurityLevel.Admin, SecurityLevel.Normal));
+                channels.Add("Switch 2", switch2Channel);
             }
             else
             {
                 // Older firmware has a single switch whose source is the whole byte 0.
-                ssc = new SChannel(this);
-                ssc.Number = Channel.ChannelNameToNr("Switch 1");
-                ssc.Vars.Add("switchSourceChannel", new FByte(this, result, 3, 0, "0 = CH0; 1 = P1; 2 = P2", SecurityLevel.Professional, SecurityLevel.Normal));
-                channels.Add("Switch 1", ssc);
+                switch1Channel = new SChannel(this);
+                switch1Channel.Number = Channel.ChannelNameToNr("Switch 1");
+                switch1Channel.Vars.Add("switchSourceChannel", new FByte(this, result, 3, 0, "0 = CH0; 1 = P1; 2 = P2", SecurityLevel.Professional, SecurityLevel.Normal));
+                channels.Add("Switch 1", switch1Channel);
             }
             // From 4.0, the filter settings use byte 2 of block 3; readSettings reads the factory
             // counterparts from block 0.
@@ -248,17 +248,17 @@ namespace Garviza.Device
                 vars.Add("samplePerAverage", new F100MaskedByte(this, result, 3, 2, 96, "2^samplePerAverage", SecurityLevel.Professional, SecurityLevel.Normal));
             }
             // Mask 3 selects bits 0 and 1: 1 means mA and 2 means V.
-            c.Vars.Add("unit", new F100MaskedByte(this, result, 3, 4, 3, "1 = mA; 2=V", SecurityLevel.Admin, SecurityLevel.Normal));
+            analogChannel.Vars.Add("unit", new F100MaskedByte(this, result, 3, 4, 3, "1 = mA; 2=V", SecurityLevel.Admin, SecurityLevel.Normal));
             // From 10.40, the analog source is read as bit 4 of F32 register 9 instead of bit 4 of
             // block 3 byte 4.
             if (this.softwareGreaterEqual(10, 40))
             {
                 resultByte = bus.F32(address, 9);
-                c.Vars.Add("analogueSourceChannel", new F32Boolean(this, resultByte, 9, 4, "F32(9) 0 = CH0; 1 = P1", SecurityLevel.Admin, SecurityLevel.Normal));
+                analogChannel.Vars.Add("analogueSourceChannel", new F32Boolean(this, resultByte, 9, 4, "F32(9) 0 = CH0; 1 = P1", SecurityLevel.Admin, SecurityLevel.Normal));
             }
             else
             {
-                c.Vars.Add("analogueSourceChannel", new F100Boolean(this, result, 3, 4, 4, "0 = CH0; 1 = P1", SecurityLevel.Admin, SecurityLevel.Normal));
+                analogChannel.Vars.Add("analogueSourceChannel", new F100Boolean(this, result, 3, 4, 4, "0 = CH0; 1 = P1", SecurityLevel.Admin, SecurityLevel.Normal));
                 
             }
             try
@@ -288,25 +288,25 @@ namespace Garviza.Device
         /// </summary>
         protected override string generateHash()
         {
-            string s = "";
-            string st = "";
-            string st1 = "";
-            string st2 = "";
-            string st3 = "";
+            string p1d_c = "";
+            string p1c_c = "";
+            string p1b_d = "";
+            string p1b_c = "";
+            string abdt = "";
             //F30 - lesen - 21 - Quarz D-Koeffizient - P1D_C
-            s = vars["P1D_C"].ToString();
+            p1d_c = vars["P1D_C"].ToString();
             //F30 - lesen - 25 - Quarz C-Koeffizient - P1C_C
-            st = vars["P1C_C"].ToString();
+            p1c_c = vars["P1C_C"].ToString();
             //F30 - lesen - 28 - P1 Brechung D-Koeffizient - P1B_D
-            st1 = vars["P1B_D"].ToString();
+            p1b_d = vars["P1B_D"].ToString();
             //F30 - lesen - 29 - P1 Brechung C-Koeffizient - P1B_C
-            st2 = vars["P1B_C"].ToString();
+            p1b_c = vars["P1B_C"].ToString();
             //F30 - lesen - 99 - Analog Band Delta T - abdt
-            st3 = vars["abdt"].ToString();
+            abdt = vars["abdt"].ToString();
             try
             {
-                String sss = s + st + st1 + st2 + st3;
-                return KUtil.ArrayToString(new System.Security.Cryptography.MD5CryptoServiceProvider().ComputeHash(Encoding.ASCII.GetBytes(sss))).Replace(" ", "");
+                String joined = p1d_c + p1c_c + p1b_d + p1b_c + abdt;
+                return KUtil.ArrayToString(new System.Security.Cryptography.MD5CryptoServiceProvider().ComputeHash(Encoding.ASCII.GetBytes(joined))).Replace(" ", "");
             }
             catch (Exception) { }
             return "";
