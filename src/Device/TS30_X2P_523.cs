@@ -435,26 +435,26 @@ namespace Garviza.Device
         {
             /*Hash Value*/
             String hash = "";
-            String temp1 = "";
-            String temp2 = "";
-            String temp3 = "";
-            String temp4 = "";
+            String p1d_c = "";
+            String p1c_c = "";
+            String p1b_d = "";
+            String p1b_c = "";
             String abdt = "";
 
-            temp1 = vars["P1D_C"].ToString();
-            temp2 = vars["P1C_C"].ToString();
-            temp3 = vars["P1B_D"].ToString();
-            temp4 = vars["P1B_C"].ToString();
+            p1d_c = vars["P1D_C"].ToString();
+            p1c_c = vars["P1C_C"].ToString();
+            p1b_d = vars["P1B_D"].ToString();
+            p1b_c = vars["P1B_C"].ToString();
             abdt = vars["abdt"].ToString();
 
             try
             {
                 // Plain concatenation with no separator, so different splits of the same digits
                 // give the same hash input.
-                String hashtemp = temp1 + temp2 + temp3 + temp4 + abdt;
+                String joined = p1d_c + p1c_c + p1b_d + p1b_c + abdt;
                 // MD5 of the ASCII bytes, formatted with spaces removed. Any failure returns the
                 // empty string, not an exception.
-                hash = KUtil.ArrayToString(new MD5CryptoServiceProvider().ComputeHash(Encoding.ASCII.GetBytes(hashtemp))).Replace(" ", "");
+                hash = KUtil.ArrayToString(new MD5CryptoServiceProvider().ComputeHash(Encoding.ASCII.GetBytes(joined))).Replace(" ", "");
             }
             catch (Exception)
             {/*return empty String*/}

@@ -417,29 +417,29 @@ namespace Garviza.Device
         protected override string generateHash()
         {
            
-            string param1 = "";     //P1D_C
-            string param2 = "";     //P1C_C
-            string param3 = "";     //P1B_D
-            string param4 = "";     //P1B_C
-            string param5 = "";     //abdt
+            string p1d_c = "";
+            string p1c_c = "";
+            string p1b_d = "";
+            string p1b_c = "";
+            string abdt = "";
 
-            param1= vars["P1D_C"].ToString();
-            param2 = vars["P1C_C"].ToString();
-            param3 = vars["P1B_D"].ToString();
-            param4 = vars["P1B_C"].ToString();
-            param5 = vars["abdt"].ToString();
+            p1d_c= vars["P1D_C"].ToString();
+            p1c_c = vars["P1C_C"].ToString();
+            p1b_d = vars["P1B_D"].ToString();
+            p1b_c = vars["P1B_C"].ToString();
+            abdt = vars["abdt"].ToString();
 
            
             
             try
             {
-                string newString = param1 + param2 + param3 + param4 + param5;
+                string joined = p1d_c + p1c_c + p1b_d + p1b_c + abdt;
                 MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
 
                 // The MD5 digest is rendered as text and its spaces are stripped, so the result is
                 // one unbroken string. Any exception from hashing or encoding yields an empty
                 // string instead.
-                return KUtil.ArrayToString(md5.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(newString))).Replace(" ","");
+                return KUtil.ArrayToString(md5.ComputeHash(System.Text.ASCIIEncoding.ASCII.GetBytes(joined))).Replace(" ","");
                 
 
             }
