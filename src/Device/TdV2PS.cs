@@ -72,7 +72,7 @@ namespace Garviza.Device
         {
             // Characters the unit-name fields accept; every unit name is checked against this same
             // list.
-            List<char> P1InvalidChars = new List<char>(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9', '0', 'A', 'b', 'c', 'C', 'd', 'E', 'F', 'G', 'h', 'H', 'J', 'L', 'n', 'o', 'p', 'r', 's', 't', 'u', 'U', 'Z', '%', '°', '-', '`', ' ' });
+            List<char> unitNameChars = new List<char>(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9', '0', 'A', 'b', 'c', 'C', 'd', 'E', 'F', 'G', 'h', 'H', 'J', 'L', 'n', 'o', 'p', 'r', 's', 't', 'u', 'U', 'Z', '%', '°', '-', '`', ' ' });
 
             byte[] consst = bus.F100(this.address, 2);
             this.Vars.Add("temperaturMeasureIntervall", new FByte(this, consst, 2, 4, SecurityLevel.Admin, SecurityLevel.Professional));
@@ -90,15 +90,15 @@ namespace Garviza.Device
             this.vars.Add("samplePerAverage", new F100MaskedByte(this, consst, 3, 2, 96, SecurityLevel.Admin, SecurityLevel.Professional));
 
             consst = bus.F100(this.address, 9);
-            this.vars.Add("unitName1", new F100String(this, consst, 9, 0, 3, 32, P1InvalidChars, SecurityLevel.Normal, SecurityLevel.Normal));
+            this.vars.Add("unitName1", new F100String(this, consst, 9, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
             consst = bus.F100(this.address, 10);
-            this.vars.Add("unitName2", new F100String(this, consst, 10, 0, 3, 32, P1InvalidChars, SecurityLevel.Normal, SecurityLevel.Normal));
+            this.vars.Add("unitName2", new F100String(this, consst, 10, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
             consst = bus.F100(this.address, 11);
-            this.vars.Add("unitName3", new F100String(this, consst, 11, 0, 3, 32, P1InvalidChars, SecurityLevel.Normal, SecurityLevel.Normal));
+            this.vars.Add("unitName3", new F100String(this, consst, 11, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
             consst = bus.F100(this.address, 12);
-            this.vars.Add("unitName4", new F100String(this, consst, 12, 0, 3, 32, P1InvalidChars, SecurityLevel.Normal, SecurityLevel.Normal));
+            this.vars.Add("unitName4", new F100String(this, consst, 12, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
             consst = bus.F100(this.address, 13);
-            this.vars.Add("unitName5", new F100String(this, consst, 13, 0, 3, 32, P1InvalidChars, SecurityLevel.Normal, SecurityLevel.Normal));
+            this.vars.Add("unitName5", new F100String(this, consst, 13, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
 
             // Groups the lock flags below: bits 0 to 7 of byte 0 and bits 0 to 5 of byte 1 in
             // block 15.
