@@ -38,7 +38,7 @@ namespace Garviza.Device
         public override void readSettings(GarvizaProtocoll bus)
         {
             byte[] tmp;
-            String ubText;
+            String unitText;
             String chName = my_tr.translate("Volume", "Volume");
 
             // Each F100 block is read once into tmp; the settings built from it are given that
@@ -189,28 +189,28 @@ namespace Garviza.Device
             //Einheit
             try
             {
-                UInt32 ub = this.Vars["displayUnit"].ToByte();
-                switch (ub)
+                UInt32 displayUnit = this.Vars["displayUnit"].ToByte();
+                switch (displayUnit)
                 {
                     case 0:
-                        ubText = "Liter";
+                        unitText = "Liter";
                         break;
                     case 1:
-                        ubText = "Hectoliter";
+                        unitText = "Hectoliter";
                         break;
                     case 2:
-                        ubText = "US Gallon";
+                        unitText = "US Gallon";
                         break;
                     case 3:
-                        ubText = "%";
+                        unitText = "%";
                         break;
                     default:
-                        ubText = "n.def.";
+                        unitText = "n.def.";
                         break;
                 }
                 // The volume channel is found by its translated name, so a channel under another
                 // name is left without a unit.
-                if (channels.ContainsKey(chName)) channels[chName].Unit = ubText;
+                if (channels.ContainsKey(chName)) channels[chName].Unit = unitText;
             }
             catch (KeyNotFoundException kfe)
             {
