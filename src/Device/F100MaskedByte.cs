@@ -67,12 +67,10 @@ namespace Garviza.Device
             : base(dev, description, minWriteLevel, minReadLevel)
         {
             byte[] structurePos = new byte[3];
-            byte var;
 
             // Only the masked bits of byte para are kept. para must be a valid index into the
             // given block.
-            var = (byte)(value[para] & mask);
-            this.value = var;
+            this.value = (byte)(value[para] & mask);
 
             settings.Set("index", index);
             settings.Set("para", para);
@@ -183,12 +181,12 @@ namespace Garviza.Device
 
         public override void read()
         {
-            byte tmp;
-            byte packArt;
+            byte masked;
+            byte shift;
 
-            tmp = (byte)(dev.GarvizaCom.F100(dev.Address, settings.GetByte("index", 0x00))[settings.GetInt("para", 0x00)] & settings.GetByte("mask", 0x00));
-            packArt = settings.GetByte("structure0", 0x00);
-            value = (byte)(tmp >> packArt);
+            masked = (byte)(dev.GarvizaCom.F100(dev.Address, settings.GetByte("index", 0x00))[settings.GetInt("para", 0x00)] & settings.GetByte("mask", 0x00));
+            shift = settings.GetByte("structure0", 0x00);
+            value = (byte)(masked >> shift);
         }
 
         public override byte ToByte()
