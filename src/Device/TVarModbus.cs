@@ -138,7 +138,7 @@ namespace Garviza.Device
         
         public override ushort ToUInt16()
         {
-            return (ushort)this.value;
+            return this.value;
         }
     }
 
@@ -267,7 +267,7 @@ namespace Garviza.Device
         
         public override byte ToByte()
         {
-            return (byte)this.value;
+            return this.value;
         }
     }
 }
