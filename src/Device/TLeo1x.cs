@@ -44,7 +44,7 @@ namespace Garviza.Device
             byte[] data;
             // Characters a custom unit name may use; upper and lower case stand side by side as
             // distinct entries, so the list is case sensitive.
-            List<Char> allowedCharactersCharUpper = new List<char>
+            List<Char> unitNameChars = new List<char>
                 (
                 new char[]
                 {
@@ -97,19 +97,19 @@ namespace Garviza.Device
             data = bus.F100(address, 9);
             // Custom unit names span three characters from offset 0, with 0xFF passed as the fill
             // value.
-            vars.Add("unitName1", new F100String(this, data, 9, 0, 3, 0xFF, allowedCharactersCharUpper, SecurityLevel.Normal, SecurityLevel.Normal));
+            vars.Add("unitName1", new F100String(this, data, 9, 0, 3, 0xFF, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
 
             data = bus.F100(address, 10);
-            vars.Add("unitName2", new F100String(this, data, 10, 0, 3, 0xFF, allowedCharactersCharUpper, SecurityLevel.Normal, SecurityLevel.Normal));
+            vars.Add("unitName2", new F100String(this, data, 10, 0, 3, 0xFF, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
 
             data = bus.F100(address, 11);
-            vars.Add("unitName3", new F100String(this, data, 11, 0, 3, 0xFF, allowedCharactersCharUpper, SecurityLevel.Normal, SecurityLevel.Normal));
+            vars.Add("unitName3", new F100String(this, data, 11, 0, 3, 0xFF, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
 
             data = bus.F100(address, 12);
-            vars.Add("unitName4", new F100String(this, data, 12, 0, 3, 0xFF, allowedCharactersCharUpper, SecurityLevel.Normal, SecurityLevel.Normal));
+            vars.Add("unitName4", new F100String(this, data, 12, 0, 3, 0xFF, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
 
             data = bus.F100(address, 13);
-            vars.Add("unitName5", new F100String(this, data, 13, 0, 3, 0xFF, allowedCharactersCharUpper, SecurityLevel.Normal, SecurityLevel.Normal));
+            vars.Add("unitName5", new F100String(this, data, 13, 0, 3, 0xFF, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
 
             // Block 15 byte 0 holds the eight key locks, one per bit 0 to 7.
             data = bus.F100(address, 15);
