@@ -66,7 +66,7 @@ namespace Garviza.Device
         /// <summary>
         /// Maps the F100 blocks of the device onto named vars. Each block is fetched once and
         /// shared by every var that reads a byte or bit from it, so the block number passed to each
-        /// var must match the block held in consst.
+        /// var must match the block held in buffer.
         /// </summary>
         public override void readSettings(GarvizaProtocoll bus)
         {
@@ -74,74 +74,74 @@ namespace Garviza.Device
             // list.
             List<char> unitNameChars = new List<char>(new char[] { '1', '2', '3', '4', '5', '6', '7', '8', '9', '0', 'A', 'b', 'c', 'C', 'd', 'E', 'F', 'G', 'h', 'H', 'J', 'L', 'n', 'o', 'p', 'r', 's', 't', 'u', 'U', 'Z', '%', '°', '-', '`', ' ' });
 
-            byte[] consst = bus.F100(this.address, 2);
-            this.Vars.Add("temperaturMeasureIntervall", new FByte(this, consst, 2, 4, SecurityLevel.Admin, SecurityLevel.Professional));
+            byte[] buffer = bus.F100(this.address, 2);
+            this.Vars.Add("temperaturMeasureIntervall", new FByte(this, buffer, 2, 4, SecurityLevel.Admin, SecurityLevel.Professional));
 
-            consst = bus.F100(this.address, 3);
+            buffer = bus.F100(this.address, 3);
             // Both nibbles come from byte 1 of block 3; the boolean picks the lower or upper
             // nibble for P1 and P2.
-            this.vars.Add("tCompP1Channel", new F100Nibble(this, consst[1], 3, 1, false, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("tCompP2Channel", new F100Nibble(this, consst[1], 3, 1, true, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("adaptiveFilter", new F100Boolean(this, consst, 3, 2, 0, SecurityLevel.Admin, SecurityLevel.Professional));
-            this.vars.Add("tempLowPasFilterEnabled", new F100Boolean(this, consst, 3, 2, 1, SecurityLevel.Admin, SecurityLevel.Professional));
+            this.vars.Add("tCompP1Channel", new F100Nibble(this, buffer[1], 3, 1, false, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("tCompP2Channel", new F100Nibble(this, buffer[1], 3, 1, true, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("adaptiveFilter", new F100Boolean(this, buffer, 3, 2, 0, SecurityLevel.Admin, SecurityLevel.Professional));
+            this.vars.Add("tempLowPasFilterEnabled", new F100Boolean(this, buffer, 3, 2, 1, SecurityLevel.Admin, SecurityLevel.Professional));
             // Masks 28 and 96 select separate bit fields of byte 2, so both values share one byte
             // without overlapping.
-            this.vars.Add("overSamplingRatio", new F100MaskedByte(this, consst, 3, 2, 28, SecurityLevel.Admin, SecurityLevel.Admin));
-            this.vars.Add("samplePerAverage", new F100MaskedByte(this, consst, 3, 2, 96, SecurityLevel.Admin, SecurityLevel.Professional));
+            this.vars.Add("overSamplingRatio", new F100MaskedByte(this, buffer, 3, 2, 28, SecurityLevel.Admin, SecurityLevel.Admin));
+            this.vars.Add("samplePerAverage", new F100MaskedByte(this, buffer, 3, 2, 96, SecurityLevel.Admin, SecurityLevel.Professional));
 
-            consst = bus.F100(this.address, 9);
-            this.vars.Add("unitName1", new F100String(this, consst, 9, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
-            consst = bus.F100(this.address, 10);
-            this.vars.Add("unitName2", new F100String(this, consst, 10, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
-            consst = bus.F100(this.address, 11);
-            this.vars.Add("unitName3", new F100String(this, consst, 11, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
-            consst = bus.F100(this.address, 12);
-            this.vars.Add("unitName4", new F100String(this, consst, 12, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
-            consst = bus.F100(this.address, 13);
-            this.vars.Add("unitName5", new F100String(this, consst, 13, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
+            buffer = bus.F100(this.address, 9);
+            this.vars.Add("unitName1", new F100String(this, buffer, 9, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
+            buffer = bus.F100(this.address, 10);
+            this.vars.Add("unitName2", new F100String(this, buffer, 10, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
+            buffer = bus.F100(this.address, 11);
+            this.vars.Add("unitName3", new F100String(this, buffer, 11, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
+            buffer = bus.F100(this.address, 12);
+            this.vars.Add("unitName4", new F100String(this, buffer, 12, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
+            buffer = bus.F100(this.address, 13);
+            this.vars.Add("unitName5", new F100String(this, buffer, 13, 0, 3, 32, unitNameChars, SecurityLevel.Normal, SecurityLevel.Normal));
 
             // Groups the lock flags below: bits 0 to 7 of byte 0 and bits 0 to 5 of byte 1 in
             // block 15.
             this.varGroups.Add("lock");
-            consst = bus.F100(this.address, 15);
-            this.vars.Add("lockFunctionOff", new F100Boolean(this, consst, 15, 0, 0, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionMax", new F100Boolean(this, consst, 15, 0, 1, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionMin", new F100Boolean(this, consst, 15, 0, 2, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionReset", new F100Boolean(this, consst, 15, 0, 3, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionMano", new F100Boolean(this, consst, 15, 0, 4, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionZeroSet", new F100Boolean(this, consst, 15, 0, 5, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionZeroRes", new F100Boolean(this, consst, 15, 0, 6, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionCont", new F100Boolean(this, consst, 15, 0, 7, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionSSet", new F100Boolean(this, consst, 15, 1, 0, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionSw1H", new F100Boolean(this, consst, 15, 1, 1, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionSw1L", new F100Boolean(this, consst, 15, 1, 2, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionSw2H", new F100Boolean(this, consst, 15, 1, 3, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionSw2L", new F100Boolean(this, consst, 15, 1, 4, SecurityLevel.Admin, SecurityLevel.Normal));
-            this.vars.Add("lockFunctionSEnd", new F100Boolean(this, consst, 15, 1, 5, SecurityLevel.Admin, SecurityLevel.Normal));
+            buffer = bus.F100(this.address, 15);
+            this.vars.Add("lockFunctionOff", new F100Boolean(this, buffer, 15, 0, 0, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionMax", new F100Boolean(this, buffer, 15, 0, 1, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionMin", new F100Boolean(this, buffer, 15, 0, 2, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionReset", new F100Boolean(this, buffer, 15, 0, 3, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionMano", new F100Boolean(this, buffer, 15, 0, 4, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionZeroSet", new F100Boolean(this, buffer, 15, 0, 5, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionZeroRes", new F100Boolean(this, buffer, 15, 0, 6, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionCont", new F100Boolean(this, buffer, 15, 0, 7, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionSSet", new F100Boolean(this, buffer, 15, 1, 0, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionSw1H", new F100Boolean(this, buffer, 15, 1, 1, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionSw1L", new F100Boolean(this, buffer, 15, 1, 2, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionSw2H", new F100Boolean(this, buffer, 15, 1, 3, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionSw2L", new F100Boolean(this, buffer, 15, 1, 4, SecurityLevel.Admin, SecurityLevel.Normal));
+            this.vars.Add("lockFunctionSEnd", new F100Boolean(this, buffer, 15, 1, 5, SecurityLevel.Admin, SecurityLevel.Normal));
 
             // Block 17 carries the startup unit in byte 0, the user-unit locks in byte 1 and the
             // power-down setting in byte 4.
-            consst = bus.F100(this.address, 17);
-            this.vars.Add("startupUnit", new FByte(this, consst, 17, 0, SecurityLevel.Normal, SecurityLevel.Normal));
+            buffer = bus.F100(this.address, 17);
+            this.vars.Add("startupUnit", new FByte(this, buffer, 17, 0, SecurityLevel.Normal, SecurityLevel.Normal));
 
-            this.vars.Add("lockUnitUser1", new F100Boolean(this, consst, 17, 1, 0, SecurityLevel.Normal, SecurityLevel.Normal));
-            this.vars.Add("lockUnitUser2", new F100Boolean(this, consst, 17, 1, 1, SecurityLevel.Normal, SecurityLevel.Normal));
-            this.vars.Add("lockUnitUser3", new F100Boolean(this, consst, 17, 1, 2, SecurityLevel.Normal, SecurityLevel.Normal));
-            this.vars.Add("lockUnitUser4", new F100Boolean(this, consst, 17, 1, 3, SecurityLevel.Normal, SecurityLevel.Normal));
-            this.vars.Add("lockUnitUser5", new F100Boolean(this, consst, 17, 1, 4, SecurityLevel.Normal, SecurityLevel.Normal));
+            this.vars.Add("lockUnitUser1", new F100Boolean(this, buffer, 17, 1, 0, SecurityLevel.Normal, SecurityLevel.Normal));
+            this.vars.Add("lockUnitUser2", new F100Boolean(this, buffer, 17, 1, 1, SecurityLevel.Normal, SecurityLevel.Normal));
+            this.vars.Add("lockUnitUser3", new F100Boolean(this, buffer, 17, 1, 2, SecurityLevel.Normal, SecurityLevel.Normal));
+            this.vars.Add("lockUnitUser4", new F100Boolean(this, buffer, 17, 1, 3, SecurityLevel.Normal, SecurityLevel.Normal));
+            this.vars.Add("lockUnitUser5", new F100Boolean(this, buffer, 17, 1, 4, SecurityLevel.Normal, SecurityLevel.Normal));
 
-            this.vars.Add("powerDown", new FByte(this, consst, 17, 4, SecurityLevel.Normal, SecurityLevel.Normal));
+            this.vars.Add("powerDown", new FByte(this, buffer, 17, 4, SecurityLevel.Normal, SecurityLevel.Normal));
 
-            consst = bus.F100(this.address, 18);
+            buffer = bus.F100(this.address, 18);
 
             // The switch channels exist only after readConfiguration has run; if they are absent
             // the KeyNotFoundException is swallowed and the switch settings are skipped. Because
             // Vars.Add runs one by one, a missing key stops the block before anything is added.
             try {
-                (this.channels["Switch 1"]).Vars.Add("switchSourceChannel", new F100MaskedByte(this, consst, 18, 0, 7, SecurityLevel.Professional, SecurityLevel.Normal));
-                (this.channels["Switch 1"]).Vars.Add("switchNormalClose", new F100Boolean(this, consst, 18, 0, 3, SecurityLevel.Normal, SecurityLevel.Normal));
-                (this.channels["Switch 1"]).Vars.Add("switchWindow", new F100Boolean(this, consst, 18, 0, 4, SecurityLevel.Normal, SecurityLevel.Normal));
-                (this.channels["Switch 1"]).Vars.Add("switchOutputEnabled", new F100Boolean(this, consst, 18, 0, 5, true, SecurityLevel.Normal, SecurityLevel.Normal));
+                (this.channels["Switch 1"]).Vars.Add("switchSourceChannel", new F100MaskedByte(this, buffer, 18, 0, 7, SecurityLevel.Professional, SecurityLevel.Normal));
+                (this.channels["Switch 1"]).Vars.Add("switchNormalClose", new F100Boolean(this, buffer, 18, 0, 3, SecurityLevel.Normal, SecurityLevel.Normal));
+                (this.channels["Switch 1"]).Vars.Add("switchWindow", new F100Boolean(this, buffer, 18, 0, 4, SecurityLevel.Normal, SecurityLevel.Normal));
+                (this.channels["Switch 1"]).Vars.Add("switchOutputEnabled", new F100Boolean(this, buffer, 18, 0, 5, true, SecurityLevel.Normal, SecurityLevel.Normal));
                 (this.channels["Switch 1"]).Vars.Add("switchLowerThreshold", new F30Double(this, 72, SecurityLevel.Normal, SecurityLevel.Normal));
                 (this.channels["Switch 1"]).Vars.Add("switchUpperThreshold", new F30Double(this, 73, SecurityLevel.Normal, SecurityLevel.Normal));
             } catch (KeyNotFoundException) { }
@@ -149,10 +149,10 @@ namespace Garviza.Device
             // Switch 2 uses byte 1 of block 18 with the same bit layout as Switch 1 in byte 0, and
             // its thresholds sit at 78/79 instead of 72/73.
             try {
-                (this.channels["Switch 2"]).Vars.Add("switchSourceChannel", new F100MaskedByte(this, consst, 18, 1, 7, SecurityLevel.Professional, SecurityLevel.Normal));
-                (this.channels["Switch 2"]).Vars.Add("switchNormalClose", new F100Boolean(this, consst, 18, 1, 3, SecurityLevel.Normal, SecurityLevel.Normal));
-                (this.channels["Switch 2"]).Vars.Add("switchWindow", new F100Boolean(this, consst, 18, 1, 4, SecurityLevel.Normal, SecurityLevel.Normal));
-                (this.channels["Switch 2"]).Vars.Add("switchOutputEnabled", new F100Boolean(this, consst, 18, 1, 5, true, SecurityLevel.Normal, SecurityLevel.Normal));
+                (this.channels["Switch 2"]).Vars.Add("switchSourceChannel", new F100MaskedByte(this, buffer, 18, 1, 7, SecurityLevel.Professional, SecurityLevel.Normal));
+                (this.channels["Switch 2"]).Vars.Add("switchNormalClose", new F100Boolean(this, buffer, 18, 1, 3, SecurityLevel.Normal, SecurityLevel.Normal));
+                (this.channels["Switch 2"]).Vars.Add("switchWindow", new F100Boolean(this, buffer, 18, 1, 4, SecurityLevel.Normal, SecurityLevel.Normal));
+                (this.channels["Switch 2"]).Vars.Add("switchOutputEnabled", new F100Boolean(this, buffer, 18, 1, 5, true, SecurityLevel.Normal, SecurityLevel.Normal));
                 (this.channels["Switch 2"]).Vars.Add("switchLowerThreshold", new F30Double(this, 78, SecurityLevel.Normal, SecurityLevel.Normal));
                 (this.channels["Switch 2"]).Vars.Add("switchUpperThreshold", new F30Double(this, 79, SecurityLevel.Normal, SecurityLevel.Normal));
             } catch (KeyNotFoundException) { }
