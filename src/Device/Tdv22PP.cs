@@ -162,7 +162,7 @@ namespace Garviza.Device
             chP.Number = 6;
             if (channels.ContainsKey(chP.Name))
             {
-                channels[chP.Name] = (Channel)chP;
+                channels[chP.Name] = chP;
             }
             else
             {
@@ -174,7 +174,7 @@ namespace Garviza.Device
             chP.Number = 7;
             if (channels.ContainsKey(chP.Name))
             {
-                channels[chP.Name] = (Channel)chP;
+                channels[chP.Name] = chP;
             }
             else
             {
