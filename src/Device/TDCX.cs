@@ -128,10 +128,10 @@ namespace Garviza.Device
                 Dictionary<string, Channel> insertedChannels = new Dictionary<string, Channel>();
                 try
                 {
-                    PChannel tempChannel = new PChannel(this);
-                    tempChannel.Number = 0;
-                    if (insertedChannels.ContainsKey(tempChannel.Name)) insertedChannels[tempChannel.Name] = tempChannel;
-                    else insertedChannels.Add(tempChannel.Name, tempChannel);
+                    PChannel p1p2Channel = new PChannel(this);
+                    p1p2Channel.Number = 0;
+                    if (insertedChannels.ContainsKey(p1p2Channel.Name)) insertedChannels[p1p2Channel.Name] = p1p2Channel;
+                    else insertedChannels.Add(p1p2Channel.Name, p1p2Channel);
                 }
                 catch (Exception e)
                 {

@@ -184,17 +184,17 @@ namespace Garviza.Device
         {
             // The Min and Max channels are added or replaced by name, so repeated reads never
             // throw on a duplicate key.
-            PChannel tempChannel;
+            PChannel minMaxChannel;
             //P1 Min
-            tempChannel = new PChannel(this);
-            tempChannel.Number = 6;
-            if (channels.ContainsKey(tempChannel.Name)) channels[tempChannel.Name] = tempChannel;
-            else channels.Add(tempChannel.Name, tempChannel);
+            minMaxChannel = new PChannel(this);
+            minMaxChannel.Number = 6;
+            if (channels.ContainsKey(minMaxChannel.Name)) channels[minMaxChannel.Name] = minMaxChannel;
+            else channels.Add(minMaxChannel.Name, minMaxChannel);
             //P1 Max
-            tempChannel = new PChannel(this);
-            tempChannel.Number = 7;
-            if (channels.ContainsKey(tempChannel.Name)) channels[tempChannel.Name] = tempChannel;
-            else channels.Add(tempChannel.Name, tempChannel);
+            minMaxChannel = new PChannel(this);
+            minMaxChannel.Number = 7;
+            if (channels.ContainsKey(minMaxChannel.Name)) channels[minMaxChannel.Name] = minMaxChannel;
+            else channels.Add(minMaxChannel.Name, minMaxChannel);
 
             //Temp-Kompensationsparameter
             vars.Add("P1D_C", new F30Double(this, 21, SecurityLevel.Admin, SecurityLevel.Normal));
