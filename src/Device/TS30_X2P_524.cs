@@ -63,13 +63,13 @@ namespace Garviza.Device
             }
             if (softwareGreaterEqual(19, 20))
             {
-                byte f32_0 = bus.F32(address, 4);
+                byte f32_4 = bus.F32(address, 4);
                 // CNT_TCOMP and lowPasFilter come from the same F32(4) byte, each taking one
                 // nibble as selected by the boolean flag.
-                Vars.Add("CNT_TCOMP", new F32Nibble(this, f32_0, 4, false, "Tcomp-Intervall = cnt_Tcomp*temperaturMeasureIntervall", SecurityLevel.Professional, SecurityLevel.Normal));
+                Vars.Add("CNT_TCOMP", new F32Nibble(this, f32_4, 4, false, "Tcomp-Intervall = cnt_Tcomp*temperaturMeasureIntervall", SecurityLevel.Professional, SecurityLevel.Normal));
                 // lowPasFilter is the other nibble of F32(4). With a value of 3, the new value is
                 // (7·Pn-1 + Pn)/8.
-                vars.Add("lowPasFilter", new F32Nibble(this, f32_0, 4, true, "Pn+1 = ((2^lowPasFilter-1)*Pn-1+Pn)/(2^lowPasFilter)", SecurityLevel.Professional, SecurityLevel.Normal));
+                vars.Add("lowPasFilter", new F32Nibble(this, f32_4, 4, true, "Pn+1 = ((2^lowPasFilter-1)*Pn-1+Pn)/(2^lowPasFilter)", SecurityLevel.Professional, SecurityLevel.Normal));
 
                 byte f32_7 = bus.F32(address, 7);
                 vars.Add("adaptiveFilter", new F32Boolean(this, f32_7, 7, 0, SecurityLevel.Professional, SecurityLevel.Normal));
