@@ -74,9 +74,7 @@ namespace Garviza.Measurement.Export{
                             TimeSpan ts = md.Time - mc.StartMeasureTime;
                             // Days are folded into the hours, so 1 day 2 h 3 min 4.005 s is
                             // written as "26:03:04.005".
-                            int h = ts.Days * 24;
-                            int hourOfDay = ts.Hours;
-                            h = h + hourOfDay;
+                            int h = ts.Days * 24 + ts.Hours;
                             columnValue = columnValue + h.ToString("#0") + ":"+ts.Minutes.ToString("00")+":"+ ts.Seconds.ToString("00")+"."+ts.Milliseconds.ToString("000")+";";
                         }
                         else

@@ -195,9 +195,7 @@ namespace Garviza.Measurement.Export
                                     // Days are folded into the hour count so that durations past
                                     // 24 h keep counting. For example, 1 day 2 h 5 min shows as
                                     // "26:05:00.000".
-                                    Int32 hours = t0.Days * 24;
-                                    Int32 hourOfDay = t0.Hours;
-                                    hours = hours + hourOfDay;
+                                    Int32 hours = t0.Days * 24 + t0.Hours;
 
                                     col = col + 1;
                                     duration = new TimeSpan(0, hours, t0.Minutes, t0.Seconds, t0.Milliseconds);
